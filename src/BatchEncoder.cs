@@ -283,6 +283,29 @@ namespace MakeMe3D
         {
         }
 
+        public void OnBatchEncoderProgress(int iProgressValue, string outputfile)
+        {
+            this.mainWindow.OnConvertProgress(iProgressValue, outputfile);
+        }
+
+        public void OnBatchEncoderStop()
+        {
+            this.mainWindow.OnConvertStop();
+        }
+
+        /// <summary>
+        /// Creates the encoder and routes its events; progress and stop go to the control that
+        /// queued the job.
+        /// </summary>
+        private void InitializeBatchEncoder()
+        {
+            this.oBatchEncoder = new CHDX4MediaConverterImpl();
+            this.oBatchEncoder.OnEncStart += new OnEncStartEventHandler(this.OnBatchEncoderStart);
+            this.oBatchEncoder.OnEncError += new OnEncErrorEventHandler(this.OnBatchEncoderError);
+            this.oBatchEncoder.OnEncProgress += new OnEncProgressEventHandler(this.OnBatchEncoderProgress);
+            this.oBatchEncoder.OnEncStop += new OnEncStopEventHandler(this.OnBatchEncoderStop);
+        }
+
         /// <summary>
         /// Run never throws. If EncRun fails, both flags stay false.
         /// </summary>

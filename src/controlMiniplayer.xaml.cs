@@ -194,6 +194,30 @@ namespace MakeMe3D
 		}
 
 		/// <summary>
+		/// Creates the video window inside borderPlayerVideoDisplay and the player that draws into
+		/// it.
+		/// </summary>
+		public void InitMiniPlayer()
+		{
+			picBox = new System.Windows.Forms.PictureBox();
+			picBox.BackColor = System.Drawing.Color.Black;
+			picBox.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(picBox_MouseDoubleClick);
+			host = new WindowsFormsHost();
+			host.Child = picBox;
+			borderPlayerVideoDisplay.Child = host;
+			picBoxHwnd = picBox.Handle;
+
+			oPlayer = new HDX4MediaPlayer2Impl();
+			oPlayer.SetVideoWindow(picBoxHwnd.ToInt32());
+			oPlayer.OnStop += new OnStopEventHandler(player_OnStop);
+		}
+
+		private void picBox_MouseDoubleClick(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			wndMouseDoubleClick((int)e.Button);
+		}
+
+		/// <summary>
 		/// This returns the control to the no-media state: the slider goes to 0, media is marked
 		/// unloaded, and the state becomes NONE. Nothing changes when no player exists.
 		/// </summary>
@@ -237,10 +261,10 @@ namespace MakeMe3D
 				HDX4MediaConverterProcessorManager processorManager = new HDX4MediaConverterProcessorManager();
 
 				IHDX4MediaConverterProcessorJob videoProcessor = null;
-				processorManager.CreateProcessor(EBEProcessingStreamType._EBE_STREAM_TYPE_VIDEO, out videoProcessor);
+				processorManager.CreateProcessor(EBEProcessingStreamType.PROCSTREAM_VIDEO, out videoProcessor);
 
 				IHDX4MediaConverterFilter videofilter1 = null;
-				processorManager.CreateFilter(EBEProcessingFilterType._EBE_FILTER_TYPE_VIDEO_ENHANCER, out videofilter1);
+				processorManager.CreateFilter(EBEProcessingFilterType.PROCFILTER_VIDEO_ENHANCER, out videofilter1);
 
 				string filtername = null;
 				string filterDesc = null;
@@ -265,7 +289,7 @@ namespace MakeMe3D
 				videoProcessor.AddFilter(videofilter1);
 
 				IHDX4MediaConverterFilter videofilter2 = null;
-				processorManager.CreateFilter(EBEProcessingFilterType._EBE_FILTER_TYPE_VIDEO_3D, out videofilter2);
+				processorManager.CreateFilter(EBEProcessingFilterType.PROCFILTER_VIDEO_3D, out videofilter2);
 
 				string filternameNew = null;
 				string filterDescNew = null;
@@ -392,10 +416,10 @@ namespace MakeMe3D
 				HDX4MediaConverterProcessorManager processorManager = new HDX4MediaConverterProcessorManager();
 
 				IHDX4MediaConverterProcessorJob videoProcessor = null;
-				processorManager.CreateProcessor(EBEProcessingStreamType._EBE_STREAM_TYPE_VIDEO, out videoProcessor);
+				processorManager.CreateProcessor(EBEProcessingStreamType.PROCSTREAM_VIDEO, out videoProcessor);
 
 				IHDX4MediaConverterFilter videofilter1 = null;
-				processorManager.CreateFilter(EBEProcessingFilterType._EBE_FILTER_TYPE_VIDEO_ENHANCER, out videofilter1);
+				processorManager.CreateFilter(EBEProcessingFilterType.PROCFILTER_VIDEO_ENHANCER, out videofilter1);
 
 				string filtername = null;
 				string filterDesc = null;
@@ -419,7 +443,7 @@ namespace MakeMe3D
 				videoProcessor.AddFilter(videofilter1);
 
 				IHDX4MediaConverterFilter videofilter2 = null;
-				processorManager.CreateFilter(EBEProcessingFilterType._EBE_FILTER_TYPE_VIDEO_3D, out videofilter2);
+				processorManager.CreateFilter(EBEProcessingFilterType.PROCFILTER_VIDEO_3D, out videofilter2);
 
 				string filternameNew = null;
 				string filterDescNew = null;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Samples.ScalableGallery;
 using System.Windows.Media.Animation;
 using System.IO;
 using Microsoft.Win32;

@@ -19,8 +19,8 @@ using System.IO;
 
 using System.Xml;
 
-using VideoFileListData;
-using VideoDVDListData;
+using MakeMe3D.VideoFileListData;
+using MakeMe3D.VideoDVDListData;
 
 namespace MakeMe3D
 {

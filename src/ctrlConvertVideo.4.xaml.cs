@@ -664,9 +664,9 @@ namespace MakeMe3D
                     return;
                 }
 
-                // also check if 3d mode is multiview
-                if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.EBEP_MVC ||
-                    (EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.EBEP_MVCREVERSE)
+                // also check if 3d mode is left eye / right eye
+                if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_NOSTEREO_LH ||
+                    (EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_NOSTEREO_RH)
                 {
                     // splits 2 by 2
                     iSelectedAll = iSelectedAll * 2;
@@ -692,9 +692,9 @@ namespace MakeMe3D
                     return;
                 }
 
-                // also check if 3d mode is multiview
-                if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.EBEP_MVC ||
-                    (EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.EBEP_MVCREVERSE)
+                // also check if 3d mode is left eye / right eye
+                if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_NOSTEREO_LH ||
+                    (EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_NOSTEREO_RH)
                 {
                     // splits 2 by 2
                     iSelectedAll = iSelectedAll * 2;
@@ -901,20 +901,20 @@ namespace MakeMe3D
                     dStop = mainWindow.ucSettings.sliderConvert.Value;
                 }
 
-                if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.EBEP_SIDEBYSIDEHALF)
+                if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_STEREO_VERTICAL)
                 {
                     fileName = fileName + "-ab";
                 }
-                else if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.EBEP_SIDEBYSIDEFULL)
+                else if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_STEREO_VERTICAL_HALF)
                 {
                     fileName = fileName + "-abq";
                 }
 
-                if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.EBEP_MVC)
+                if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_NOSTEREO_LH)
                 {
                     fileName = fileName + "-L";
                 }
-                else if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.EBEP_MVCREVERSE)
+                else if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_NOSTEREO_RH)
                 {
                     fileName = fileName + "-R";
                 }

@@ -154,6 +154,9 @@ namespace MakeMe3D
             // init cutting player
             this.contrCutPlayer.InitMiniPlayer();
 
+            // init preview player
+            this.ctrlPreviewPlayer.InitMiniPlayer();
+
             // thumb path
             sThumbPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
             // The thumbs folder is built from mainWindow.g_sAppTitle, while the profile path uses
@@ -405,7 +408,7 @@ namespace MakeMe3D
                     text = root.SelectSingleNode("/MakeMe3D/Messages/@TXT_CPU_FULL");
 
                     // Show is non-modal, so conversion keeps running while the warning is open.
-                    wndAddResolution winCPUWarning = new wndAddResolution();
+                    wndAddResolution winCPUWarning = new wndAddResolution(text.Value);
                     winCPUWarning.Show();
 
                     // The timer stops after one warning so the window is not opened again every

@@ -55,8 +55,8 @@ namespace MakeMe3D
             }
 
             // This requires a selected combo3DMode item whose Tag holds an EBEPF3DMode value.
-            // Red-cyan mono uses the _gm images, colour uses _rc and high contrast uses _yb.
-            if (((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == (int)EBEPF3DMode.EBEPF3D_RED_CYAN_MONO)
+            // Green-magenta uses the _gm images, red-cyan uses _rc and yellow-blue uses _yb.
+            if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_ANG_GREEN_MAGENTA)
             {
                 mainWindow.headerLogo.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Main/header_logo_gm.png"));
                 icon3D_flip.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Main/3d_lr_gm.png"));
@@ -86,7 +86,7 @@ namespace MakeMe3D
 
                 return;
             }
-            else if (((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == (int)EBEPF3DMode.EBEPF3D_RED_CYAN_COLOR)
+            else if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_ANG_RED_CYAN)
             {
                 mainWindow.headerLogo.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Main/header_logo_rc.png"));
                 icon3D_flip.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Main/3d_lr_rc.png"));
@@ -112,7 +112,7 @@ namespace MakeMe3D
 
                 return;
             }
-            else if (((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == (int)EBEPF3DMode.EBEPF3D_RED_CYAN_HIGH_CONTRAST)
+            else if ((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_ANG_YELLOW_BLUE)
             {
                 mainWindow.headerLogo.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Main/header_logo_yb.png"));
                 icon3D_flip.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Main/3d_lr_yb.png"));
@@ -487,7 +487,7 @@ namespace MakeMe3D
                     int iImageWidth = -100;
                     outBuffer.GetImageWeight(out iImageWidth);
 
-                    outBuffer.Save(sTmpThumbs, EHDX4DSBCImageFileFormat.IMGLIB_IMAGE_FORMAT_JPG, 90);
+                    outBuffer.Save(sTmpThumbs, EHDX4DSBCImageFileFormat.H4DS_BCImageFile_jpg, 90);
 
                     newItem.CoverLink = sTmpThumbs;
                 }

@@ -155,20 +155,20 @@ namespace MakeMe3D
                     fCutStopPos = mainWindow.ucSettings.sliderConvert.Value;
                 }
 
-                if ((HDX4MediaConverter2.EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.MODE_ANAGLYPH_BW)
+                if ((HDX4MediaConverter2.EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_STEREO_VERTICAL)
                 {
                     sFileName += "-ab";
                 }
-                else if ((HDX4MediaConverter2.EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.MODE_ANAGLYPH_BW_QUALITY)
+                else if ((HDX4MediaConverter2.EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_STEREO_VERTICAL_HALF)
                 {
                     sFileName += "-abq";
                 }
-                // add postfix for 2 side by side outputs
-                if ((HDX4MediaConverter2.EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.MODE_COLUMS_LEFT_EYE)
+                // add postfix for the left-eye and right-eye outputs
+                if ((HDX4MediaConverter2.EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_NOSTEREO_LH)
                 {
                     sFileName += "-L";
                 }
-                else if ((HDX4MediaConverter2.EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.MODE_COLUMS_BOTH_EYES)
+                else if ((HDX4MediaConverter2.EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag == EBEPF3DMode.BEPF_NOSTEREO_RH)
                 {
                     sFileName += "-R";
                 }
@@ -398,7 +398,7 @@ namespace MakeMe3D
 
         /// <summary>
         /// This is called when one output finishes or stops. It stamps file dates, moves to the
-        /// next item, handles the two-pass side-by-side modes, and continues the batch.
+        /// next item, handles the two-pass left-eye/right-eye mode, and continues the batch.
         /// </summary>
         public void OnConvertStop()
         {
@@ -407,7 +407,7 @@ namespace MakeMe3D
             if (bConvertCanceled == false)
             {
                 // set original date
-                if (mainWindow.ucSettings.checkBoxKeepDate.IsChecked == true && eSOURCE_TYPE.SOURCE_VIDEOS == eSourceType)
+                if (mainWindow.ucSettings.checkBoxKeepDate.IsChecked == true && eSOURCE_TYPE.SOURCE_TYPE_FILE == eSourceType)
                 {
                     // A failure while setting the dates is ignored so the batch continues.
                     try
@@ -430,15 +430,15 @@ namespace MakeMe3D
             // reset last second time
             tLastSecRemainig = 0;
 
-            if (((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag) == EBEPF3DMode.MODE_COLUMS_LEFT_EYE)
+            if (((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag) == EBEPF3DMode.BEPF_NOSTEREO_LH)
             {
-                // The left-eye pass undoes the increment and switches to both eyes, so the same
+                // The left-eye pass undoes the increment and switches to the right eye, so the same
                 // title is converted a second time and gets the "-R" name. When canceled, the mode
                 // is left unchanged.
                 iCurConvertIndex--;
                 for (int i = 0; i < combo3DMode.Items.Count; i++)
                 {
-                    if (((EBEPF3DMode)((ucComboItem)combo3DMode.Items[i]).Tag) == EBEPF3DMode.MODE_COLUMS_BOTH_EYES && !bConvertCanceled)
+                    if (((EBEPF3DMode)((ucComboItem)combo3DMode.Items[i]).Tag) == EBEPF3DMode.BEPF_NOSTEREO_RH && !bConvertCanceled)
                     {
                         // Setting SelectedIndex raises combo3DMode_SelectionChanged, which returns
                         // early while the convert grid is visible.
@@ -446,13 +446,13 @@ namespace MakeMe3D
                     }
                 }
             }
-            else if (((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag) == EBEPF3DMode.MODE_COLUMS_BOTH_EYES)
+            else if (((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag) == EBEPF3DMode.BEPF_NOSTEREO_RH)
             {
-                // After the both-eyes pass, the mode goes back to left eye, so the next title
+                // After the right-eye pass, the mode goes back to left eye, so the next title
                 // again starts with its "-L" pass.
                 for (int i = 0; i < combo3DMode.Items.Count; i++)
                 {
-                    if (((EBEPF3DMode)((ucComboItem)combo3DMode.Items[i]).Tag) == EBEPF3DMode.MODE_COLUMS_LEFT_EYE)
+                    if (((EBEPF3DMode)((ucComboItem)combo3DMode.Items[i]).Tag) == EBEPF3DMode.BEPF_NOSTEREO_LH)
                     {
                         combo3DMode.SelectedIndex = i;
                     }
@@ -460,7 +460,7 @@ namespace MakeMe3D
             }
 
             // convert next entry if available
-            if (eSourceType == eSOURCE_TYPE.SOURCE_VIDEOS)
+            if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_FILE)
             {
                 ConvertFileList();
             }
