@@ -1,9 +1,16 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
 using System.Windows.Shapes;
+using MakeMe3D.VideoDVDListData;
+using MakeMe3D.VideoFileListData;
 
 namespace MakeMe3D
 {
@@ -301,7 +308,7 @@ namespace MakeMe3D
             txtTabView = new TextBlock();
 
             stackFormat_Copy = new DockPanel();
-            check3DFlip = new CheckBox();
+            check3DFlip = new CheckBox { ToolTip = "Flip" };
             check3DFlip.Checked += new RoutedEventHandler(check3DFlip_Checked);
             check3DFlip.Unchecked += new RoutedEventHandler(check3DFlip_Unchecked);
             icon3D_flip = new Image();
@@ -321,32 +328,33 @@ namespace MakeMe3D
 
             playerControl = new Border();
             playerSlider = new Slider();
+            DockPanel.SetDock(playerSlider, Dock.Top);
             playerSlider.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(slider_PreviewMouseLeftButtonDown);
             playerSlider.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(slider_PreviewMouseLeftButtonUp);
             txtTime = new TextBlock();
 
             dockPlayerButton = new StackPanel();
             dockPlayerButton.Orientation = Orientation.Horizontal;
-            btnPlayerCut = CreateLayoutIconButton(out iconPlayerCut);
-            btnPlayerBackward = CreateLayoutIconButton(out iconPlayerBackward);
-            btnPlayerPause = CreateLayoutIconButton(out iconPlayerPause);
+            btnPlayerCut = CreateLayoutIconButton(out iconPlayerCut, "Cut");
+            btnPlayerBackward = CreateLayoutIconButton(out iconPlayerBackward, "Backward");
+            btnPlayerPause = CreateLayoutIconButton(out iconPlayerPause, "Pause");
             btnPlayerPause.Click += new RoutedEventHandler(btnPlayerPause_Click);
-            btnPlayerPlay = CreateLayoutIconButton(out iconPlayerPlay);
+            btnPlayerPlay = CreateLayoutIconButton(out iconPlayerPlay, "Play");
             btnPlayerPlay.Click += new RoutedEventHandler(btnPlayerPlay_Click);
-            btnPlayerStop = CreateLayoutIconButton(out iconPlayerStop);
+            btnPlayerStop = CreateLayoutIconButton(out iconPlayerStop, "Stop");
             btnPlayerStop.Click += new RoutedEventHandler(btnPlayerStop_Click);
-            btnPlayerForward = CreateLayoutIconButton(out iconPlayerForward);
-            btnPlayerCapture = CreateLayoutIconButton(out iconPlayerCapture);
+            btnPlayerForward = CreateLayoutIconButton(out iconPlayerForward, "Forward");
+            btnPlayerCapture = CreateLayoutIconButton(out iconPlayerCapture, "Capture");
             AddLayoutChildren(dockPlayerButton, btnPlayerCut, btnPlayerBackward, btnPlayerPause, btnPlayerPlay, btnPlayerStop, btnPlayerForward, btnPlayerCapture);
 
             stackVolume = new Border();
-            volSlider = new Slider();
+            volSlider = new Slider { Maximum = 100, Value = 100, Width = 80 };
             volSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(volSlider_ValueChanged);
             stackVolume.Child = volSlider;
 
-            btnCapture = CreateLayoutIconButton(out iconCapturePlayer);
+            btnCapture = CreateLayoutIconButton(out iconCapturePlayer, "Capture");
             btnCapture.Click += new RoutedEventHandler(btnCapture_Click);
-            btnCut = CreateLayoutIconButton(out iconCutPlayer);
+            btnCut = CreateLayoutIconButton(out iconCutPlayer, "Cut");
             btnCut.Click += new RoutedEventHandler(btnCut_Click);
 
             DockPanel playerPanel = new DockPanel();
@@ -360,13 +368,13 @@ namespace MakeMe3D
             gridListview.SizeChanged += new SizeChangedEventHandler(gridListview_SizeChanged);
             txtTabList = new TextBlock();
             txtTabImageCount = new TextBlock();
-            btnOpenVideoDVD = CreateLayoutIconButton(out icon3D_dvd);
+            btnOpenVideoDVD = CreateLayoutIconButton(out icon3D_dvd, "Open DVD");
             btnOpenVideoDVD.Click += new RoutedEventHandler(btnOpenVideoDVD_Click);
-            btnOpenFile = CreateLayoutIconButton(out icon3D_file);
+            btnOpenFile = CreateLayoutIconButton(out icon3D_file, "Open files");
             btnOpenFile.Click += new RoutedEventHandler(btnOpenFile_Click);
-            btnOpenFolder = CreateLayoutIconButton(out icon3D_folder);
+            btnOpenFolder = CreateLayoutIconButton(out icon3D_folder, "Open folder");
             btnOpenFolder.Click += new RoutedEventHandler(btnOpenFolder_Click);
-            checkSubFolder = new CheckBox();
+            checkSubFolder = new CheckBox { Content = "Subfolders" };
 
             listViewVideoFiles = new ListView();
             listViewVideoFiles.Drop += new DragEventHandler(listViewVideoFiles_Drop);
@@ -374,9 +382,13 @@ namespace MakeMe3D
             listViewVideoFiles.SelectionChanged += new SelectionChangedEventHandler(listViewVideoFiles_SelectionChanged);
             GridView videoFilesView = new GridView();
             lvCheckColumn = new GridViewColumn();
+            lvCheckColumn.CellTemplate = CreateLayoutTemplate("<CheckBox IsChecked='{Binding IsSelected}'/>");
             videoFilesView.Columns.Add(lvCheckColumn);
+            AddLayoutColumns(videoFilesView, "Name|FileName|Format|FileFormat|Duration|FileDuration|Size|FileSize|Cut|CutString");
             listViewVideoFiles.View = videoFilesView;
-            listViewVideoFiles.ContextMenu = CreateLayoutContextMenu(
+            listViewVideoFiles.ItemsSource = new ObservableCollection<VideoFileListItem>();
+            listViewVideoFiles.AllowDrop = true;
+            listViewVideoFiles.ContextMenu = CreateLayoutContextMenu("Information|Open folder|Cut|Check|Uncheck|Check all|Uncheck all|Delete|Delete all",
                 new RoutedEventHandler(menuInformation_Click),
                 new RoutedEventHandler(menuOpenPath_Click),
                 new RoutedEventHandler(menuCut_Click),
@@ -388,9 +400,18 @@ namespace MakeMe3D
                 new RoutedEventHandler(menuDeleteAll_Click));
 
             listViewVideoDVD = new ListView();
+            GridView videoDVDView = new GridView();
+            videoDVDView.Columns.Add(new GridViewColumn { CellTemplate = CreateLayoutTemplate("<ContentControl Content='{Binding TitleNode}' Width='12'/>") });
+            videoDVDView.Columns.Add(new GridViewColumn { CellTemplate = CreateLayoutTemplate("<CheckBox IsChecked='{Binding IsSelected}'/>") });
+            AddLayoutColumns(videoDVDView, "Name|FileName|Duration|FileDuration|Cut|CutString");
+            listViewVideoDVD.View = videoDVDView;
+            Style dvdRowStyle = new Style(typeof(ListViewItem));
+            dvdRowStyle.Setters.Add(new Setter(UIElement.VisibilityProperty, new Binding("Visibility")));
+            listViewVideoDVD.ItemContainerStyle = dvdRowStyle;
+            listViewVideoDVD.ItemsSource = new ObservableCollection<VideoDVDListItem>();
             listViewVideoDVD.KeyDown += new KeyEventHandler(listViewVideoDVD_KeyDown);
             listViewVideoDVD.SelectionChanged += new SelectionChangedEventHandler(listViewVideoDVD_SelectionChanged);
-            listViewVideoDVD.ContextMenu = CreateLayoutContextMenu(
+            listViewVideoDVD.ContextMenu = CreateLayoutContextMenu("Information|Open folder|Cut|Check|Uncheck|Check all|Uncheck all|Delete all",
                 new RoutedEventHandler(menuDVDInformation_Click),
                 new RoutedEventHandler(menuDVDOpenPath_Click),
                 new RoutedEventHandler(menuCutDVDItem_Click),
@@ -405,17 +426,17 @@ namespace MakeMe3D
             // # Settings area
             MainGrid = new Grid();
             txtTabOptimize = new TextBlock();
-            btnDefault3DSettings = new Button();
+            btnDefault3DSettings = new Button { Content = "Default" };
             btnDefault3DSettings.Click += new RoutedEventHandler(btnDefault3DSettings_Click);
             txtTabOutput = new TextBlock();
 
-            checkBoxNoFlow = new CheckBox();
+            checkBoxNoFlow = new CheckBox { Content = "No flow" };
             checkBoxNoFlow.Checked += new RoutedEventHandler(checkBoxNoFlow_Checked);
             checkBoxNoFlow.Unchecked += new RoutedEventHandler(checkBoxNoFlow_Unchecked);
             checkBoxNoFlow.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(checkBoxNoFlow_PreviewMouseLeftButtonUp);
             checkBoxNoFlow.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(checkBoxNoFlow_PreviewMouseLeftButtonDown);
 
-            checkBoxSwitchDirection = new CheckBox();
+            checkBoxSwitchDirection = new CheckBox { Content = "Switch direction" };
             checkBoxSwitchDirection.Checked += new RoutedEventHandler(checkBoxSwitchDirection_Checked);
             checkBoxSwitchDirection.Unchecked += new RoutedEventHandler(checkBoxSwitchDirection_Unchecked);
             checkBoxSwitchDirection.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(checkBoxSwitchDirection_PreviewMouseLeftButtonUp);
@@ -451,7 +472,7 @@ namespace MakeMe3D
             dock3Dsettings.Children.Add(stackEnhance);
 
             settingsPanel = new WrapPanel();
-            checkAutoFormat = new CheckBox();
+            checkAutoFormat = new CheckBox { Content = "Auto format" };
             checkAutoFormat.Checked += new RoutedEventHandler(checkAutoFormat_Checked);
             checkAutoFormat.Unchecked += new RoutedEventHandler(checkAutoFormat_Unchecked);
 
@@ -466,25 +487,25 @@ namespace MakeMe3D
             stackFormat.Children.Add(comboFormat);
 
             stackQuality = new StackPanel();
-            convertQualitySlider = new Slider();
+            convertQualitySlider = new Slider { Minimum = 0, Maximum = 2, IsSnapToTickEnabled = true, TickFrequency = 1, Width = 100 };
             convertQualitySlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(convertQualitySlider_ValueChanged);
             stackQuality.Children.Add(convertQualitySlider);
 
-            btnAdvanced = new Button();
+            btnAdvanced = new Button { Content = "Advanced" };
             btnAdvanced.Click += new RoutedEventHandler(btnAdvanced_Click);
 
             // # Target path: icon, label and button open the folder dialog
             Image targetPathIcon = new Image();
             targetPathIcon.MouseLeftButtonUp += new MouseButtonEventHandler(btnTargetPath_Click);
-            TextBlock targetPathLabel = new TextBlock();
+            TextBlock targetPathLabel = new TextBlock { Text = "Output folder" };
             targetPathLabel.MouseLeftButtonUp += new MouseButtonEventHandler(btnTargetPath_Click);
-            btnTargetPath = new Button();
+            btnTargetPath = new Button { Content = "Browse" };
             btnTargetPath.Click += new RoutedEventHandler(btnTargetPath_Click);
             TextboxConvertPath = new TextBlock();
 
-            btnStart = CreateLayoutIconButton(out icon3D_start);
+            btnStart = CreateLayoutIconButton(out icon3D_start, "Start");
             btnStart.Click += new RoutedEventHandler(btnStart_Click);
-            btnBuy = new Button();
+            btnBuy = new Button { Content = "Buy" };
             btnBuy.Click += new RoutedEventHandler(btnBuy_Click);
 
             AddLayoutChildren(settingsPanel, checkAutoFormat, stackType, stackFormat, stackQuality, btnAdvanced, targetPathIcon, targetPathLabel, btnTargetPath, TextboxConvertPath, btnStart, btnBuy);
@@ -506,13 +527,13 @@ namespace MakeMe3D
             progConvertAll = new ProgressBar();
             txtConvertAll = new TextBlock();
             txtConvertStatus = new TextBlock();
-            btnOpenOutputPath = new Button();
+            btnOpenOutputPath = new Button { Content = "Open folder" };
             btnOpenOutputPath.Click += new RoutedEventHandler(btnOpenOutputPath_Click);
-            btnCancelConvert = new Button();
+            btnCancelConvert = new Button { Content = "Cancel" };
             btnCancelConvert.Click += new RoutedEventHandler(btnCancelConvert_Click);
-            btnConvertDone = new Button();
+            btnConvertDone = new Button { Content = "Done" };
             btnConvertDone.Click += new RoutedEventHandler(btnConvertDone_Click);
-            checkBoxShutdown = new CheckBox();
+            checkBoxShutdown = new CheckBox { Content = "Shut down when done" };
             GroupSeperatorLine_Copy2 = new Path();
             txtConvertStartTime = new TextBlock();
             txtConvertStopTime = new TextBlock();
@@ -523,13 +544,13 @@ namespace MakeMe3D
 
             // # Advanced settings area
             gridAdvanced = new Grid();
-            settingsAdvancedLabel = new TextBlock();
+            settingsAdvancedLabel = new TextBlock { Text = "Advanced settings" };
 
             settingsVideoPanel = new WrapPanel();
             comboScreensize = new ComboBox();
             comboScreensize.SelectionChanged += new SelectionChangedEventHandler(comboChannels_SelectionChanged);
             dockSlider_Copy = new DockPanel();
-            videorateSlider = new Slider();
+            videorateSlider = new Slider { Width = 150 };
             dockSlider_Copy.Children.Add(videorateSlider);
             comboFramerate = new ComboBox();
             AddLayoutChildren(settingsVideoPanel, comboScreensize, dockSlider_Copy, comboFramerate);
@@ -540,6 +561,7 @@ namespace MakeMe3D
             comboAudioBitrate = new ComboBox();
             comboSamplerate = new ComboBox();
             AddLayoutChildren(settingsAudioPanel, comboChannels, comboAudioBitrate, comboSamplerate);
+            AddLayoutItems(comboChannels, "Mono|Stereo");
 
             settingsAdvancedPanel = new WrapPanel();
             comboStretch = new ComboBox();
@@ -556,13 +578,18 @@ namespace MakeMe3D
             stackKeepFramerate.Children.Add(comboKeepFramerate);
             comboSplitSize = new ComboBox();
             AddLayoutChildren(settingsAdvancedPanel, comboStretch, stackKeepResolution, stackEnhanceMode, stackKeepFramerate, comboSplitSize);
+            AddLayoutItems(comboStretch, "Keep aspect ratio|Stretch|Crop");
+            AddLayoutItems(comboKeepResolution, "Original resolution|Selected resolution");
+            AddLayoutItems(comboResizeMode, "Standard resize|Sharp resize|Smooth resize");
+            AddLayoutItems(comboKeepFramerate, "Original frame rate|Selected frame rate");
+            AddLayoutItems(comboSplitSize, "No split|100|700|4480");
 
-            btnSaveAdvanced = new Button();
+            btnSaveAdvanced = new Button { Content = "Save" };
             btnSaveAdvanced.Click += new RoutedEventHandler(btnSaveAdvanced_Click);
-            btnCancelAdvanced = new Button();
+            btnCancelAdvanced = new Button { Content = "Cancel" };
             btnCancelAdvanced.Click += new RoutedEventHandler(btnCancelAdvanced_Click);
             GroupSeperatorLine_Copy1 = new Path();
-            btnDefaultSettings = new Button();
+            btnDefaultSettings = new Button { Content = "Default" };
             btnDefaultSettings.Click += new RoutedEventHandler(btnDefaultSettings_Click);
 
             AddLayoutChildren(gridAdvanced, settingsAdvancedLabel, settingsVideoPanel, settingsAudioPanel, settingsAdvancedPanel,
@@ -576,21 +603,22 @@ namespace MakeMe3D
 
             playerControl_Copy = new Border();
             playerCutSlider = new Slider();
+            DockPanel.SetDock(playerCutSlider, Dock.Top);
             playerCutSlider.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(playerCutSlider_PreviewMouseLeftButtonDown);
             playerCutSlider.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(playerCutSlider_PreviewMouseLeftButtonUp);
 
             dockPlayerButton1 = new StackPanel();
             dockPlayerButton1.Orientation = Orientation.Horizontal;
-            btnPlayerCut1 = CreateLayoutIconButton(out iconPlayerCut1);
-            btnPlayerBackward1 = CreateLayoutIconButton(out iconPlayerBackward1);
-            btnCutPlayerPause = CreateLayoutIconButton(out iconPlayerPause1);
+            btnPlayerCut1 = CreateLayoutIconButton(out iconPlayerCut1, "Cut");
+            btnPlayerBackward1 = CreateLayoutIconButton(out iconPlayerBackward1, "Backward");
+            btnCutPlayerPause = CreateLayoutIconButton(out iconPlayerPause1, "Pause");
             btnCutPlayerPause.Click += new RoutedEventHandler(btnCutPlayerPause_Click);
-            btnCutPlayerPlay = CreateLayoutIconButton(out iconPlayerPlay1);
+            btnCutPlayerPlay = CreateLayoutIconButton(out iconPlayerPlay1, "Play");
             btnCutPlayerPlay.Click += new RoutedEventHandler(btnCutPlayerPlay_Click);
-            btnCutPlayerStop = CreateLayoutIconButton(out iconPlayerStop1);
+            btnCutPlayerStop = CreateLayoutIconButton(out iconPlayerStop1, "Stop");
             btnCutPlayerStop.Click += new RoutedEventHandler(btnCutPlayerStop_Click);
-            btnPlayerForward1 = CreateLayoutIconButton(out iconPlayerForward1);
-            btnPlayerCapture1 = CreateLayoutIconButton(out iconPlayerCapture1);
+            btnPlayerForward1 = CreateLayoutIconButton(out iconPlayerForward1, "Forward");
+            btnPlayerCapture1 = CreateLayoutIconButton(out iconPlayerCapture1, "Capture");
             AddLayoutChildren(dockPlayerButton1, btnPlayerCut1, btnPlayerBackward1, btnCutPlayerPause, btnCutPlayerPlay, btnCutPlayerStop, btnPlayerForward1, btnPlayerCapture1);
 
             DockPanel cutPlayerPanel = new DockPanel();
@@ -598,20 +626,20 @@ namespace MakeMe3D
             playerControl_Copy.Child = cutPlayerPanel;
 
             txtCutTime = new TextBlock();
-            btnSetStart = new Button();
+            btnSetStart = new Button { Content = "Set start" };
             btnSetStart.Click += new RoutedEventHandler(btnSetStart_Click);
-            btnSetStop = new Button();
+            btnSetStop = new Button { Content = "Set stop" };
             btnSetStop.Click += new RoutedEventHandler(btnSetStop_Click);
             tbStartTime = new TextBox();
             tbEndTime = new TextBox();
             TextboxCutDuration = new TextBox();
             tbDurationTime = new TextBlock();
-            btnSaveCut = new Button();
+            btnSaveCut = new Button { Content = "Save" };
             btnSaveCut.Click += new RoutedEventHandler(btnSaveCut_Click);
-            btnCancelCut = new Button();
+            btnCancelCut = new Button { Content = "Cancel" };
             btnCancelCut.Click += new RoutedEventHandler(btnCancelCut_Click);
             GroupSeperatorLine_Copy = new Path();
-            btnResetCut = new Button();
+            btnResetCut = new Button { Content = "Reset" };
             btnResetCut.Click += new RoutedEventHandler(btnResetCut_Click);
 
             AddLayoutChildren(gridCut, contrCutPlayer, playerControl_Copy, txtCutTime, btnSetStart, btnSetStop, tbStartTime, tbEndTime,
@@ -620,6 +648,104 @@ namespace MakeMe3D
 
             AddLayoutChildren(LayoutRoot, SplitGrid, gridConvert, gridAdvanced, gridCut);
             Content = LayoutRoot;
+
+            // # Placement: each child of a Grid gets its own cell, the two lists share one
+            SetLayoutCells(SplitGrid, "* Auto", "* *", "0,0 0,1 1");
+            SetLayoutCells(gridPreview, "Auto * Auto Auto", "* Auto", "0,0 0,1 1 2 3");
+            SetLayoutCells(gridCompareView, "Auto *", "*", "0 1");
+            SetLayoutCells(gridListview, "Auto *", "* Auto Auto Auto Auto Auto", "0,0 0,1 0,2 0,3 0,4 0,5 1 1");
+            SetLayoutCells(MainGrid, "Auto Auto Auto Auto", "* Auto *", "0,0 0,1 0,2 1,0 1,1 2,0,1,2 3,0,1,2 1,2,3");
+            SetLayoutCells(stackEnhance, "Auto Auto Auto", "*", "0 1 2");
+            SetLayoutCells(gridConvert, "Auto Auto Auto Auto Auto Auto 20 20 Auto Auto Auto Auto", "* Auto Auto Auto",
+                "0 1 2 3 4 5 6 7,0,1,3 7,3 8 11,1 11,2 11,3 11,0 9 10,0 10,1,1,3");
+            SetLayoutCells(gridAdvanced, "Auto Auto Auto Auto * Auto", "* Auto Auto Auto", "0 1 2 3 5,2 5,3 4 5,1");
+            SetLayoutCells(gridCut, "* Auto Auto Auto Auto Auto Auto Auto", "Auto * Auto Auto", "0 1 2 3,0 4,0 3,1 4,1 5,0 5,1 7,2 7,3 6 7,0");
+            gridConvert.Background = Brushes.White;
+            gridAdvanced.Background = Brushes.White;
+            gridCut.Background = Brushes.White;
+
+            // # Resources that the size and icon handlers look up
+            Resources.Add("TimelineViewOut", CreateLayoutFade(gridPreview, 0));
+            Resources.Add("TimelineViewIn", CreateLayoutFade(gridPreview, 1));
+            Resources.Add("TimelineListOut", CreateLayoutFade(gridListview, 0));
+            Resources.Add("TimelineListIn", CreateLayoutFade(gridListview, 1));
+            Resources.Add("volSliderRectFillBrushBlue", new SolidColorBrush(Color.FromRgb(0x3A, 0x7B, 0xD5)));
+            Resources.Add("volSliderRectStrokeBrushBlue", new SolidColorBrush(Color.FromRgb(0x1F, 0x4E, 0x8C)));
+            Resources.Add("volSliderRectFillBrushGray", new SolidColorBrush(Color.FromRgb(0xA0, 0xA0, 0xA0)));
+            Resources.Add("volSliderRectStrokeBrushGray", new SolidColorBrush(Color.FromRgb(0x60, 0x60, 0x60)));
+        }
+
+        /// <summary>
+        /// Gives the grid its rows and columns ("Auto", "*" or pixels, separated by spaces) and
+        /// puts its children, in the order they were added, into cells written as "row,column",
+        /// "row,column,rowSpan,columnSpan", or "row" for a child that spans the whole row.
+        /// </summary>
+        private static void SetLayoutCells(Grid grid, string sRows, string sColumns, string sCells)
+        {
+            GridLengthConverter lengthConverter = new GridLengthConverter();
+            foreach (string sHeight in sRows.Split(' '))
+            {
+                grid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)lengthConverter.ConvertFromInvariantString(sHeight) });
+            }
+            foreach (string sWidth in sColumns.Split(' '))
+            {
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)lengthConverter.ConvertFromInvariantString(sWidth) });
+            }
+            string[] aCells = sCells.Split(' ');
+            for (int i = 0; i < aCells.Length; i++)
+            {
+                string[] aCell = aCells[i].Split(',');
+                UIElement child = grid.Children[i];
+                Grid.SetRow(child, Convert.ToInt32(aCell[0]));
+                if (aCell.Length == 1)
+                {
+                    Grid.SetColumnSpan(child, grid.ColumnDefinitions.Count);
+                    continue;
+                }
+                Grid.SetColumn(child, Convert.ToInt32(aCell[1]));
+                if (aCell.Length == 4)
+                {
+                    Grid.SetRowSpan(child, Convert.ToInt32(aCell[2]));
+                    Grid.SetColumnSpan(child, Convert.ToInt32(aCell[3]));
+                }
+            }
+        }
+
+        // # Fades an area's opacity to the given value
+        private static Storyboard CreateLayoutFade(UIElement target, double dOpacity)
+        {
+            DoubleAnimation fade = new DoubleAnimation(dOpacity, new Duration(TimeSpan.FromMilliseconds(300)));
+            Storyboard.SetTarget(fade, target);
+            Storyboard.SetTargetProperty(fade, new PropertyPath(UIElement.OpacityProperty));
+            Storyboard storyboard = new Storyboard();
+            storyboard.Children.Add(fade);
+            return storyboard;
+        }
+
+        // # Cell template of a list column, written in XAML
+        private static DataTemplate CreateLayoutTemplate(string sXaml)
+        {
+            return (DataTemplate)XamlReader.Parse("<DataTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'>" + sXaml + "</DataTemplate>");
+        }
+
+        // # Cover column and text columns from "header|property" pairs
+        private static void AddLayoutColumns(GridView view, string sColumns)
+        {
+            view.Columns.Add(new GridViewColumn { CellTemplate = CreateLayoutTemplate("<Image Source='{Binding CoverLink}' Width='48' Height='27'/>") });
+            string[] aColumns = sColumns.Split('|');
+            for (int i = 0; i < aColumns.Length; i += 2)
+            {
+                view.Columns.Add(new GridViewColumn { Header = aColumns[i], DisplayMemberBinding = new Binding(aColumns[i + 1]) });
+            }
+        }
+
+        // # Fixed combo items, separated by "|"
+        private static void AddLayoutItems(ComboBox combo, string sItems)
+        {
+            foreach (string sItem in sItems.Split('|'))
+            {
+                combo.Items.Add(sItem);
+            }
         }
 
         // # Slider for the 3D settings with its shared handlers
@@ -636,27 +762,31 @@ namespace MakeMe3D
 
         /// <summary>
         /// The icon comes back through out so the caller can store it in a field and set its image
-        /// later. The button only holds it as Content.
+        /// later. The button only holds it as Content, and names itself in its tooltip.
         /// </summary>
-        private static Button CreateLayoutIconButton(out Image icon)
+        private static Button CreateLayoutIconButton(out Image icon, string sToolTip)
         {
             icon = new Image();
             Button button = new Button();
             button.Content = icon;
+            button.ToolTip = sToolTip;
             return button;
         }
 
         /// <summary>
         /// One menu item is made per handler, in argument order, so an item's position is fixed by
         /// where its handler appears. The file list gets nine items and the DVD list gets eight.
+        /// The captions, separated by "|", are given in the same order.
         /// </summary>
-        private static ContextMenu CreateLayoutContextMenu(params RoutedEventHandler[] handlers)
+        private static ContextMenu CreateLayoutContextMenu(string sCaptions, params RoutedEventHandler[] handlers)
         {
             ContextMenu menu = new ContextMenu();
-            foreach (RoutedEventHandler handler in handlers)
+            string[] aCaptions = sCaptions.Split('|');
+            for (int i = 0; i < handlers.Length; i++)
             {
                 MenuItem item = new MenuItem();
-                item.Click += handler;
+                item.Header = aCaptions[i];
+                item.Click += handlers[i];
                 menu.Items.Add(item);
             }
             return menu;
