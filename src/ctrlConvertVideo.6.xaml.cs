@@ -654,7 +654,7 @@ namespace MakeMe3D
             SetLayoutCells(gridPreview, "Auto * Auto Auto", "* Auto", "0,0 0,1 1 2 3");
             SetLayoutCells(gridCompareView, "Auto *", "*", "0 1");
             SetLayoutCells(gridListview, "Auto *", "* Auto Auto Auto Auto Auto", "0,0 0,1 0,2 0,3 0,4 0,5 1 1");
-            SetLayoutCells(MainGrid, "Auto Auto Auto Auto", "* Auto *", "0,0 0,1 0,2 1,0 1,1 2,0,1,2 3,0,1,2 1,2,3");
+            SetLayoutCells(MainGrid, "Auto Auto Auto Auto", "* Auto *", "0,0 0,1 0,2 1,0 1,1 2,0,1,2 3,0,1,2 1,2,3,1");
             SetLayoutCells(stackEnhance, "Auto Auto Auto", "*", "0 1 2");
             SetLayoutCells(gridConvert, "Auto Auto Auto Auto Auto Auto 20 20 Auto Auto Auto Auto", "* Auto Auto Auto",
                 "0 1 2 3 4 5 6 7,0,1,3 7,3 8 11,1 11,2 11,3 11,0 9 10,0 10,1,1,3");
