@@ -1,24 +1,13 @@
 using System;
-using System.ComponentModel;
 
 namespace MakeMe3D.VideoFileListData
 {
     /// <summary>
-    /// One row of the file list. The values shown while the row is visible raise PropertyChanged.
+    /// One row of the file list.
     /// </summary>
-    public class VideoFileListItem : INotifyPropertyChanged
+    public class VideoFileListItem : VideoListItem
     {
-        private bool bIsSelected;
-        private string sCutString;
-        private string sCoverLink;
-        private int iAngle;
-        private string sAngleString;
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        public string FileName { get; set; }
         public string FileFormat { get; set; }
-        public string FileLink { get; set; }
         public string FileDuration { get; set; }
         public string FileBitrate { get; set; }
         public string FileScreensize { get; set; }
@@ -37,45 +26,5 @@ namespace MakeMe3D.VideoFileListData
         public DateTime CreateTime { get; set; }
         public DateTime WriteTime { get; set; }
         public DateTime AccessTime { get; set; }
-        public double dCutStartPosition { get; set; }
-        public double dCutStopPosition { get; set; }
-
-        public bool IsSelected
-        {
-            get { return bIsSelected; }
-            set { bIsSelected = value; OnPropertyChanged("IsSelected"); }
-        }
-
-        public string CutString
-        {
-            get { return sCutString; }
-            set { sCutString = value; OnPropertyChanged("CutString"); }
-        }
-
-        public string CoverLink
-        {
-            get { return sCoverLink; }
-            set { sCoverLink = value; OnPropertyChanged("CoverLink"); }
-        }
-
-        public int Angle
-        {
-            get { return iAngle; }
-            set { iAngle = value; OnPropertyChanged("Angle"); }
-        }
-
-        public string AngleString
-        {
-            get { return sAngleString; }
-            set { sAngleString = value; OnPropertyChanged("AngleString"); }
-        }
-
-        private void OnPropertyChanged(string sName)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(sName));
-            }
-        }
     }
 }
