@@ -7,14 +7,12 @@ namespace MakeMe3D
     {
         public bool GetThumbnail(string sFile, double dOffset, out IHDX4Thumbnail oThumbnail)
         {
-            oThumbnail = null;
-            return false;
+            return new CHDX4VideoExplorer().GetThumbnail(sFile, dOffset, out oThumbnail);
         }
 
         public bool GetThumbnailDVD(string sIfoPath, int iTitle, double dOffset, out IHDX4Thumbnail oThumbnail)
         {
-            oThumbnail = null;
-            return false;
+            return new CHDX4VideoExplorer().GetThumbnailDVD(sIfoPath, iTitle, dOffset, out oThumbnail);
         }
     }
 }
