@@ -409,6 +409,7 @@ namespace MakeMe3D
             dvdRowStyle.Setters.Add(new Setter(UIElement.VisibilityProperty, new Binding("Visibility")));
             listViewVideoDVD.ItemContainerStyle = dvdRowStyle;
             listViewVideoDVD.ItemsSource = new ObservableCollection<VideoDVDListItem>();
+            listViewVideoDVD.Visibility = Visibility.Hidden;
             listViewVideoDVD.KeyDown += new KeyEventHandler(listViewVideoDVD_KeyDown);
             listViewVideoDVD.SelectionChanged += new SelectionChangedEventHandler(listViewVideoDVD_SelectionChanged);
             listViewVideoDVD.ContextMenu = CreateLayoutContextMenu("Information|Open folder|Cut|Check|Uncheck|Check all|Uncheck all|Delete all",
