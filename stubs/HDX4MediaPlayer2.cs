@@ -1,6 +1,7 @@
-// Stand-in for the HDX4MediaPlayer2 player library (a renderer): it draws nothing. It reads the
-// source and part from the converter job, takes the duration and frame size from the media
-// analysis, runs the position with the clock and gives blank snapshots.
+// Stand-in for the HDX4MediaPlayer2 player library (a renderer): it draws nothing and ignores the
+// window, size, full-screen and volume calls. It reads the source and part from the converter
+// job, takes the duration and frame size from the media analysis, runs the position with the
+// clock and gives blank snapshots.
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -23,11 +24,6 @@ namespace HDX4MediaPlayer2
     {
         public event OnStopEventHandler OnStop;
 
-        private int iVideoWindow;
-        private int iWindowWidth;
-        private int iWindowHeight;
-        private int iFullScreenMode;
-        private int iVolume;
         private double dDuration;
         private int iWidth;
         private int iHeight;
@@ -38,7 +34,6 @@ namespace HDX4MediaPlayer2
 
         public void SetVideoWindow(int hWnd)
         {
-            iVideoWindow = hWnd;
         }
 
         /// <summary>
@@ -112,7 +107,6 @@ namespace HDX4MediaPlayer2
 
         public void SwitchIntoFullScreen(int iMode, int hWnd)
         {
-            iFullScreenMode = iMode;
         }
 
         public void GetPlayDuration(out double dSeconds)
@@ -138,13 +132,10 @@ namespace HDX4MediaPlayer2
 
         public void SetVolume(int iHundredthsDecibel)
         {
-            iVolume = iHundredthsDecibel;
         }
 
         public void SetWindowSize(int iNewWidth, int iNewHeight)
         {
-            iWindowWidth = iNewWidth;
-            iWindowHeight = iNewHeight;
         }
 
         public void GetSnapshotInfo(out int iNumBytes, out int iSnapWidth, out int iSnapHeight, out int iStride, out int iXOffset, out int iBitCount)

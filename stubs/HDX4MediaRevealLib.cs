@@ -131,15 +131,14 @@ namespace HDX4MediaRevealLib
             int iSize = (a[0x201] >> 3) & 3;
             oTitle.iWidth = iSize == 0 ? 720 : iSize == 1 ? 704 : 352;
             oTitle.iHeight = iSize == 3 ? iLines / 2 : iLines;
+            // the title set's audio and subpicture stream counts
             for (int i = 0; i < BE(a, 0x202, 2); i++)
             {
                 oTitle.aAudioIDs.Add(i);
-                oTitle.aAudioLanguages.Add(Language(a, 0x204 + i * 8 + 2));
             }
             for (int i = 0; i < BE(a, 0x254, 2); i++)
             {
                 oTitle.aSubpictureIDs.Add(i);
-                oTitle.aSubpictureLanguages.Add(Language(a, 0x256 + i * 6 + 2));
             }
 
             // the title's chapters as (program chain, program) pairs; the first chapter's chain is the title's
@@ -193,11 +192,6 @@ namespace HDX4MediaRevealLib
         private static int Bcd(int iValue)
         {
             return (iValue >> 4) * 10 + (iValue & 0xF);
-        }
-
-        private static string Language(byte[] a, int iPos)
-        {
-            return char.IsLetter((char)a[iPos]) ? Encoding.ASCII.GetString(a, iPos, 2) : "";
         }
 
         // an AVI gives the frame rate in its main header, an MP4 through its video track's sample table
@@ -317,9 +311,7 @@ namespace HDX4MediaRevealLib
         public List<long> aChapterStarts = new List<long>();
         public List<long> aChapterDurations = new List<long>();
         public List<int> aAudioIDs = new List<int>();
-        public List<string> aAudioLanguages = new List<string>();
         public List<int> aSubpictureIDs = new List<int>();
-        public List<string> aSubpictureLanguages = new List<string>();
         public int iWidth;
         public int iHeight;
     }
