@@ -78,12 +78,14 @@ namespace MakeMe3D
         {
             ucSettings.Visibility = Visibility.Visible;
             ucConvertVideo.HideVideoWindow();
+            ucConvertVideo.HideCutVideoWindow();
         }
 
         public void btnHideSettings_Click(object sender, RoutedEventArgs e)
         {
             ucSettings.Visibility = Visibility.Collapsed;
             ucConvertVideo.ShowVideoWindow();
+            ucConvertVideo.ShowCutVideoWindow();
         }
 
         public void Update_Click(object sender, RoutedEventArgs e)

@@ -115,6 +115,7 @@ namespace MakeMe3D
 		System.Windows.Forms.PictureBox picBox;
 		IntPtr				picBoxHwnd;
 		bool				bPositionChanged;
+		DispatcherTimer		positionTimer;
 		WindowMonitor.DeviceVolumeMonitor fFullscreen;
 		bool				IsFullScreen;
 		HDX4MediaPlayer2Impl oPlayer;
@@ -210,6 +211,40 @@ namespace MakeMe3D
 			oPlayer = new HDX4MediaPlayer2Impl();
 			oPlayer.SetVideoWindow(picBoxHwnd.ToInt32());
 			oPlayer.OnStop += new OnStopEventHandler(player_OnStop);
+
+			positionTimer = new DispatcherTimer();
+			positionTimer.Interval = TimeSpan.FromMilliseconds(250);
+			positionTimer.Tick += new EventHandler(positionTimer_Tick);
+			positionTimer.Start();
+		}
+
+		/// <summary>
+		/// Moves this player's slider, the matching slider of the main window and its time text to
+		/// the play position. A slider that is being dragged is left alone until it is released.
+		/// </summary>
+		private void positionTimer_Tick(object sender, EventArgs e)
+		{
+			if (!bMediaLoaded || bPositionChanged || mainWindow.ucConvertVideo.bPositionChanged)
+			{
+				return;
+			}
+
+			double pos = GetCurrentPosistion();
+			slider.Value = pos;
+
+			int iTotalSec = (int)pos;
+			string sTime = String.Format("{0:D2}:{1:D2}:{2:D2}", iTotalSec / 3600, iTotalSec / 60 % 60, iTotalSec % 60);
+
+			if (this == mainWindow.ucConvertVideo.contrCutPlayer)
+			{
+				mainWindow.ucConvertVideo.playerCutSlider.Value = pos;
+				mainWindow.ucConvertVideo.txtCutTime.Text = sTime;
+			}
+			else
+			{
+				mainWindow.ucConvertVideo.playerSlider.Value = pos;
+				mainWindow.ucConvertVideo.txtTime.Text = sTime;
+			}
 		}
 
 		private void picBox_MouseDoubleClick(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -373,6 +408,7 @@ namespace MakeMe3D
 
 				double dDuration = 0.0;
 				oPlayer.GetPlayDuration(out dDuration);
+				slider.Maximum = dDuration;
 
 				// The matching slider in the main window gets Maximum equal to the duration, so
 				// its values are play positions in the player's own units.
@@ -524,6 +560,7 @@ namespace MakeMe3D
 
 				double dDuration = 0.0;
 				oPlayer.GetPlayDuration(out dDuration);
+				slider.Maximum = dDuration;
 
 				if (this == mainWindow.ucConvertVideo.contrCutPlayer)
 				{

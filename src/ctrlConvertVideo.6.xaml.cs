@@ -453,20 +453,20 @@ namespace MakeMe3D
             stackBrightness = new DockPanel();
             icon3D_bright_min = new Image();
             icon3D_bright_max = new Image();
-            slider3Dbrightness = CreateLayout3DSlider();
+            slider3Dbrightness = CreateLayout3DSlider(-100, 100);
             AddLayoutChildren(stackBrightness, icon3D_bright_min, icon3D_bright_max, slider3Dbrightness);
 
             stackDepthEffect = new DockPanel();
             icon3D_depth_min = new Image();
             icon3D_depth_max = new Image();
-            slider3Ddepth = CreateLayout3DSlider();
+            slider3Ddepth = CreateLayout3DSlider(-100, 100);
             AddLayoutChildren(stackDepthEffect, icon3D_depth_min, icon3D_depth_max, slider3Ddepth);
 
             stackFrameOffset = new DockPanel();
             icon3D_frame_min = new Image();
             textPlusMinus = new TextBlock();
             icon3D_frame_max = new Image();
-            slider3Dframes = CreateLayout3DSlider();
+            slider3Dframes = CreateLayout3DSlider(0, 10);
             AddLayoutChildren(stackFrameOffset, icon3D_frame_min, textPlusMinus, icon3D_frame_max, slider3Dframes);
 
             AddLayoutChildren(stackEnhance, stackBrightness, stackDepthEffect, stackFrameOffset);
@@ -750,11 +750,11 @@ namespace MakeMe3D
         }
 
         // # Slider for the 3D settings with its shared handlers
-        private Slider CreateLayout3DSlider()
+        private Slider CreateLayout3DSlider(double dMinimum, double dMaximum)
         {
             // All three 3D sliders share these handlers, so the handlers must tell them apart by
-            // sender.
-            Slider slider = new Slider();
+            // sender. Their values are stored as whole numbers, so they move in whole steps.
+            Slider slider = new Slider { Minimum = dMinimum, Maximum = dMaximum, IsSnapToTickEnabled = true, TickFrequency = 1 };
             slider.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(slider3D_PreviewMouseLeftButtonUp);
             slider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(slider3D_ValueChanged);
             slider.KeyUp += new KeyEventHandler(slider3D_KeyUp);
@@ -767,7 +767,7 @@ namespace MakeMe3D
         /// </summary>
         private static Button CreateLayoutIconButton(out Image icon, string sToolTip)
         {
-            icon = new Image();
+            icon = new Image { Width = 24, Height = 24 };
             Button button = new Button();
             button.Content = icon;
             button.ToolTip = sToolTip;

@@ -31,7 +31,16 @@ namespace HDX4MediaRevealLib
             TagLib.File oFile;
             try
             {
-                oFile = TagLib.File.Create(sPath);
+                // QuickTime and 3GPP files are the MP4 container under other extensions.
+                string sExtension = Path.GetExtension(sPath).ToLowerInvariant();
+                if (sExtension == ".mov" || sExtension == ".3gp" || sExtension == ".3g2")
+                {
+                    oFile = TagLib.File.Create(sPath, "taglib/mp4", TagLib.ReadStyle.Average);
+                }
+                else
+                {
+                    oFile = TagLib.File.Create(sPath);
+                }
             }
             catch (Exception)
             {
