@@ -232,8 +232,7 @@ namespace MakeMe3D
 			double pos = GetCurrentPosistion();
 			slider.Value = pos;
 
-			int iTotalSec = (int)pos;
-			string sTime = String.Format("{0:D2}:{1:D2}:{2:D2}", iTotalSec / 3600, iTotalSec / 60 % 60, iTotalSec % 60);
+			string sTime = TimeSpan.FromSeconds((int)pos).ToString(@"hh\:mm\:ss");
 
 			if (this == mainWindow.ucConvertVideo.contrCutPlayer)
 			{
