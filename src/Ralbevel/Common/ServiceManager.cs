@@ -92,7 +92,8 @@ namespace Ralbevel.Common
         private void requestBackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Exception error = e.Error;
-            string url = e.Result as string;
+            // Result rethrows the error of a failed request, so a failed request shows no window.
+            string url = (error == null) ? e.Result as string : null;
             // The prefix test is case-sensitive, and it also accepts "https" and "ftps".
             // ShowDialog blocks until the window closes.
             if (!string.IsNullOrEmpty(url) && (url.StartsWith("http") || url.StartsWith("ftp")))
@@ -100,8 +101,9 @@ namespace Ralbevel.Common
                 new WebWindow().ShowDialog(url);
             }
             // Waiting requests run in the order they arrived. The next one starts only after any
-            // dialog for the previous one has closed.
-            if (this.requestQueue.Count > 0)
+            // dialog for the previous one has closed. A request started while the dialog was open
+            // may still be running; its own completion then starts the next one.
+            if (this.requestQueue.Count > 0 && !this.requestBackgroundWorker.IsBusy)
             {
                 this.requestBackgroundWorker.RunWorkerAsync((RegSys.NotifierType) this.requestQueue.Dequeue());
             }
