@@ -317,8 +317,8 @@ namespace MakeMe3D
 				// This is a COM interface cast. It throws InvalidCastException if the zone
 				// settings object does not expose the enhancer interface.
 				IHDX4MCFVideoEnhancerSettings enhanceSettings = (IHDX4MCFVideoEnhancerSettings)settings;
-				enhanceSettings.SetAutoColorBalance(false);
-				enhanceSettings.SetEnhancementStrength(0);
+				enhanceSettings.SetAutoColorBalance(bEnhance && bAutocolor);
+				enhanceSettings.SetEnhancementStrength(bEnhance ? iEnhance : 0);
 
 				videoProcessor.AddFilter(videofilter1);
 
@@ -472,8 +472,8 @@ namespace MakeMe3D
 				settings.GetID(out filterId);
 
 				IHDX4MCFVideoEnhancerSettings enhanceSettings = (IHDX4MCFVideoEnhancerSettings)settings;
-				enhanceSettings.SetAutoColorBalance(false);
-				enhanceSettings.SetEnhancementStrength(0);
+				enhanceSettings.SetAutoColorBalance(bEnhance && bAutocolor);
+				enhanceSettings.SetEnhancementStrength(bEnhance ? iEnhance : 0);
 
 				videoProcessor.AddFilter(videofilter1);
 
@@ -689,11 +689,12 @@ namespace MakeMe3D
 			int stride = -1;
 			int xOffset = -1;
 			int bitcount = -1;
+			System.Drawing.Bitmap bmp = null;
 			try
 			{
 				oPlayer.GetSnapshotInfo(out numBytes, out width, out height, out stride, out xOffset, out bitcount);
 
-				IntPtr ptr = Marshal.AllocHGlobal(numBytes);
+				IntPtr ptr = IntPtr.Zero;
 
 				System.Drawing.Imaging.PixelFormat pf = System.Drawing.Imaging.PixelFormat.Format32bppRgb;
 				// Depth 15 maps to RGB555 and 16 maps to RGB565. Any other depth returns without
@@ -719,7 +720,7 @@ namespace MakeMe3D
 				// The bitmap uses the size reported by the player. The player then writes directly
 				// into the bitmap's locked memory, using the bitmap's own stride rather than the
 				// reported one.
-				System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(width, height, pf);
+				bmp = new System.Drawing.Bitmap(width, height, pf);
 
 				System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, width, height);
 				System.Drawing.Imaging.BitmapData bitmapData = bmp.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, bmp.PixelFormat);
@@ -737,6 +738,14 @@ namespace MakeMe3D
 			}
 			catch
 			{
+			}
+			finally
+			{
+				// The bitmap is disposed whether or not the snapshot succeeded.
+				if (bmp != null)
+				{
+					bmp.Dispose();
+				}
 			}
 		}
 
