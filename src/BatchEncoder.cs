@@ -85,9 +85,9 @@ namespace MakeMe3D
             EBEProcessingFilterType zoneId = (EBEProcessingFilterType) (-1);
             customZoneSettings.GetID(out zoneId);
             IHDX4MCFVideoEnhancerSettings zoneSettings = (IHDX4MCFVideoEnhancerSettings) customZoneSettings;
-            // The enhancer zone always has auto colour balance off and zero strength.
-            zoneSettings.SetAutoColorBalance(false);
-            zoneSettings.SetEnhancementStrength(0);
+            // Without enhancement the zone has auto colour balance off and zero strength.
+            zoneSettings.SetAutoColorBalance(bEnhance && bAutoColor);
+            zoneSettings.SetEnhancementStrength(bEnhance ? iEnhanceLevel : 0);
             videoProcessor.AddFilter(videoEnhancer);
             IHDX4MediaConverterFilter videoConverter = null;
             converterManager.CreateFilter(EBEProcessingFilterType.PROCFILTER_VIDEO_3D, out videoConverter);
@@ -200,8 +200,8 @@ namespace MakeMe3D
             EBEProcessingFilterType zoneId = (EBEProcessingFilterType) (-1);
             customZoneSettings.GetID(out zoneId);
             IHDX4MCFVideoEnhancerSettings zoneSettings = (IHDX4MCFVideoEnhancerSettings) customZoneSettings;
-            zoneSettings.SetAutoColorBalance(false);
-            zoneSettings.SetEnhancementStrength(0);
+            zoneSettings.SetAutoColorBalance(bEnhance && bAutoColor);
+            zoneSettings.SetEnhancementStrength(bEnhance ? iEnhanceLevel : 0);
             videoProcessor.AddFilter(videoEnhancer);
             IHDX4MediaConverterFilter videoConverter = null;
             converterManager.CreateFilter(EBEProcessingFilterType.PROCFILTER_VIDEO_3D, out videoConverter);
@@ -307,7 +307,7 @@ namespace MakeMe3D
         }
 
         /// <summary>
-        /// Run never throws. If EncRun fails, both flags stay false.
+        /// Run never throws. If EncRun fails, bErrorConvert is set.
         /// </summary>
         public void Run()
         {
@@ -319,6 +319,7 @@ namespace MakeMe3D
             }
             catch
             {
+                this.bErrorConvert = true;
             }
         }
         /// <summary>

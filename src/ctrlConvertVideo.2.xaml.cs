@@ -65,6 +65,7 @@ namespace MakeMe3D
 
                 int iSwitchDirection = (int)layersKey.GetValue("SwitchDirection");
                 this.checkBoxSwitchDirection.IsChecked = IntToBool(iSwitchDirection);
+                layersKey.Close();
             }
             catch
             {
@@ -101,6 +102,7 @@ namespace MakeMe3D
                 // These two defaults are fixed values, not taken from the check boxes.
                 layersKey.SetValue("NoFlow", 1, Microsoft.Win32.RegistryValueKind.DWord);
                 layersKey.SetValue("SwitchDirection", 0, Microsoft.Win32.RegistryValueKind.DWord);
+                layersKey.Close();
             }
             // Each remembered folder is read in its own try. A missing one leaves its field
             // unchanged and does not stop the others. The catch above does not write them;
@@ -109,6 +111,7 @@ namespace MakeMe3D
             {
                 Microsoft.Win32.RegistryKey layersKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryKey);
                 this.sLastFileDir = (string)layersKey.GetValue("LastFilePath");
+                layersKey.Close();
             }
             catch
             {
@@ -117,6 +120,7 @@ namespace MakeMe3D
             {
                 Microsoft.Win32.RegistryKey layersKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryKey);
                 this.sLastFolderDir = (string)layersKey.GetValue("LastFolderPath");
+                layersKey.Close();
             }
             catch
             {
@@ -125,6 +129,7 @@ namespace MakeMe3D
             {
                 Microsoft.Win32.RegistryKey layersKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryKey);
                 this.sLastDVDDir = (string)layersKey.GetValue("LastDVDPath");
+                layersKey.Close();
             }
             catch
             {
@@ -181,6 +186,7 @@ namespace MakeMe3D
             // state.
             layersKey.SetValue("NoFlow", BoolToInt((bool)this.checkBoxNoFlow.IsChecked), Microsoft.Win32.RegistryValueKind.DWord);
             layersKey.SetValue("SwitchDirection", BoolToInt((bool)this.checkBoxSwitchDirection.IsChecked), Microsoft.Win32.RegistryValueKind.DWord);
+            layersKey.Close();
         }
 
         /// <summary>
@@ -707,18 +713,15 @@ namespace MakeMe3D
             }
             if (nodeCh != null)
             {              
-                if (comboAudioBitrate.Items.Count == 6)
+                if (comboChannels.SelectedIndex == 0)
                 {
-                    if (comboChannels.SelectedIndex == 0)
-                    {
-                        // "3" maps to channel index 0, the same mapping SyncVideoProfile uses when
-                        // reading the value back.
-                        nodeCh.Value = "3";
-                    }
-                    else
-                    {
-                        nodeCh.Value = "0";
-                    }
+                    // "3" maps to channel index 0, the same mapping SyncVideoProfile uses when
+                    // reading the value back.
+                    nodeCh.Value = "3";
+                }
+                else
+                {
+                    nodeCh.Value = "0";
                 }
             }
             try
@@ -737,7 +740,15 @@ namespace MakeMe3D
             if (nodeAb != null)
             {
                 nodeAbRate = node.SelectSingleNode("vBitrate/@lUserChoice");
-                nodeAbRate.Value = comboAudioBitrate.SelectedIndex.ToString();
+                // The combo offers only min, medium and max, while the stored choice is an index
+                // into the whole list, so medium and max are mapped back by SyncVideoProfile's rule.
+                int iAbCount = System.Text.RegularExpressions.Regex.Matches(nodeAb.Value, "(\\w)([^;]*)").Count;
+                int iAbChoice = comboAudioBitrate.SelectedIndex;
+                if (iAbChoice > 0)
+                {
+                    iAbChoice = (iAbChoice == comboAudioBitrate.Items.Count - 1) ? iAbCount - 1 : iAbCount / 2;
+                }
+                nodeAbRate.Value = iAbChoice.ToString();
             }
 
             XmlNode nodeRes = root.SelectSingleNode("m_CmFile/eImageEnhanceMode/@dwUserChoice");

@@ -70,8 +70,8 @@ namespace MakeMe3D
 
             FileInfo[] files = null;
 
-            // With AllDirectories, GetFiles throws if any subfolder cannot be read. That leaves
-            // files null, and nothing at all is loaded.
+            // With AllDirectories, GetFiles throws if any subfolder cannot be read. The folders
+            // are then walked one by one, and those that cannot be read are left out.
             if (bSubfolder)
             {
                 try
@@ -80,6 +80,25 @@ namespace MakeMe3D
                 }
                 catch
                 {
+                    List<FileInfo> aFiles = new List<FileInfo>();
+                    Queue<DirectoryInfo> aFolders = new Queue<DirectoryInfo>();
+                    aFolders.Enqueue(directory);
+                    while (aFolders.Count > 0)
+                    {
+                        DirectoryInfo folder = aFolders.Dequeue();
+                        try
+                        {
+                            aFiles.AddRange(folder.GetFiles("*.*", SearchOption.TopDirectoryOnly));
+                            foreach (DirectoryInfo subFolder in folder.GetDirectories())
+                            {
+                                aFolders.Enqueue(subFolder);
+                            }
+                        }
+                        catch
+                        {
+                        }
+                    }
+                    files = aFiles.ToArray();
                 }
             }
             else

@@ -978,9 +978,9 @@ namespace MakeMe3D
                     // ask for deletion. if user want to, he can continue later!
 
                     wndDelResolution wndDelFile = new wndDelResolution(null);
-                    // Deletion happens only when the dialog returns true. A false or closed dialog
-                    // keeps the partial file.
-                    if (wndDelFile.ShowDialog().Value)
+                    // Deletion happens only when the dialog returns true and a path was reported.
+                    // A false or closed dialog keeps the partial file.
+                    if (wndDelFile.ShowDialog().Value && sCurConvertPath != null)
                     {
                         File.Delete(sCurConvertPath);
                     }

@@ -386,15 +386,9 @@ namespace MakeMe3D
 
             try
             {
-                // The "_Total" instance is already averaged over all cores on a 0 to 100 scale.
-                // Doubling it on multi-core machines makes the 99 threshold trip near half load: a
-                // reading of 49.9 truncates to 49 and becomes 98, so no warning, while 50 becomes
-                // 100 and warns.
+                // The "_Total" instance is already averaged over all cores on a 0 to 100 scale, so
+                // the reading is compared with the 99 threshold as it is.
                 iCpuLoad = (int)cpuCounter.NextValue();
-                if (iCoreCount > 1)
-                {
-                    iCpuLoad = iCpuLoad * 2;
-                }
 
                 if (iCpuLoad >= 99)
                 {

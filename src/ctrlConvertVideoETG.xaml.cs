@@ -383,14 +383,17 @@ namespace MakeMe3D
 
             // file name
             String sTmpName = sInputFile.Remove(0, sInputFile.LastIndexOf("\\") + 1);
-            // The file name must contain a dot. Otherwise LastIndexOf returns -1 and Remove throws
-            // ArgumentOutOfRangeException. For "C:\Videos\clip.final.mp4" this yields
-            // "clip.final", and the next step yields format "MP4".
-            sTmpName = sTmpName.Remove(sTmpName.LastIndexOf("."));
+            // For "C:\Videos\clip.final.mp4" this yields "clip.final", and the next step yields
+            // format "MP4". A name without a dot is kept whole and has no format.
+            int iDot = sTmpName.LastIndexOf(".");
+            if (iDot >= 0)
+            {
+                sTmpName = sTmpName.Remove(iDot);
+            }
             newItem.FileName = sTmpName;
 
             // file format
-            String sTmpFormat = sInputFile.Remove(0, sInputFile.LastIndexOf(".") + 1);
+            String sTmpFormat = (iDot >= 0) ? sInputFile.Remove(0, sInputFile.LastIndexOf(".") + 1) : "";
             newItem.FileFormat = sTmpFormat.ToUpper();
 
             // check file, if .mov file without quicktime installed

@@ -65,9 +65,9 @@ namespace MakeMe3D
             try
             {
                 // GetValue returns null for a missing name, and unboxing null to Int32 throws, as
-                // does a value of another kind. Either failure sends the whole group to the catch.
-                // Controls already loaded keep their values, but all of the group's defaults are
-                // written.
+                // does a value of another kind. Either failure sends the whole group to the catch,
+                // which writes the controls back: those already loaded keep their values, the rest
+                // their defaults.
                 int _autoMaximize = (Int32)myKey.GetValue("AutoMaximize");
                 checkBoxStartMaximized.IsChecked = IntToBool(_autoMaximize);
                 int _autoUpdate = (Int32)myKey.GetValue("AutoUpdate");
@@ -87,15 +87,15 @@ namespace MakeMe3D
             catch
             {
                 // defaults
-                myKey.SetValue("AutoMaximize", 0, RegistryValueKind.DWord);
-                myKey.SetValue("AutoUpdate", 1, RegistryValueKind.DWord);
-                myKey.SetValue("CreateThumb", 0, RegistryValueKind.DWord);
+                myKey.SetValue("AutoMaximize", BoolToInt((bool)checkBoxStartMaximized.IsChecked), RegistryValueKind.DWord);
+                myKey.SetValue("AutoUpdate", BoolToInt((bool)checkBoxAutoUpdate.IsChecked), RegistryValueKind.DWord);
+                myKey.SetValue("CreateThumb", BoolToInt((bool)checkBoxThumbs.IsChecked), RegistryValueKind.DWord);
                 // Taken from the slider, so this is the XAML default 1 unless ThumbValue was
-                // already read before the failure.
+                // already read before the failure. The check boxes are taken the same way.
                 myKey.SetValue("ThumbValue", (int)thumbSlider.Value, RegistryValueKind.DWord);
                 myKey.SetValue("FeatureCount", (int)featureSlider.Value, RegistryValueKind.DWord);
-                myKey.SetValue("DrawMotion", 0, RegistryValueKind.DWord);
-                myKey.SetValue("Use3DIcons", 1, RegistryValueKind.DWord);
+                myKey.SetValue("DrawMotion", BoolToInt((bool)checkBoxDraw.IsChecked), RegistryValueKind.DWord);
+                myKey.SetValue("Use3DIcons", BoolToInt((bool)checkBoxIcons.IsChecked), RegistryValueKind.DWord);
             }
 
             //
@@ -124,9 +124,9 @@ namespace MakeMe3D
             {
                 // defaults
                 myKey.SetValue("PreviewValue", (int)previewQualitySlider.Value, RegistryValueKind.DWord);
-                myKey.SetValue("CPUMessage", 1, RegistryValueKind.DWord);
-                myKey.SetValue("ScrSingle", 1, RegistryValueKind.DWord);
-                myKey.SetValue("ScrEvery", 0, RegistryValueKind.DWord);
+                myKey.SetValue("CPUMessage", BoolToInt((bool)checkBoxCPUMessage.IsChecked), RegistryValueKind.DWord);
+                myKey.SetValue("ScrSingle", BoolToInt((bool)radioScrSingle.IsChecked), RegistryValueKind.DWord);
+                myKey.SetValue("ScrEvery", BoolToInt((bool)radioScrEvery.IsChecked), RegistryValueKind.DWord);
                 myKey.SetValue("ScrValue", (int)sliderScreenshot.Value, RegistryValueKind.DWord);
                 myKey.SetValue("AllowDualView", BoolToInt((bool)checkBoxAllowDualView.IsChecked), RegistryValueKind.DWord);
             }
@@ -163,19 +163,20 @@ namespace MakeMe3D
             }
             catch
             {
-                myKey.SetValue("AudioSignal", 0, RegistryValueKind.DWord);
-                myKey.SetValue("KeepDate", 0, RegistryValueKind.DWord);
-                myKey.SetValue("AddNumber", 1, RegistryValueKind.DWord);
-                myKey.SetValue("AddCustom", 0, RegistryValueKind.DWord);
-                myKey.SetValue("KeepName", 0, RegistryValueKind.DWord);
+                myKey.SetValue("AudioSignal", BoolToInt((bool)checkBoxAudioSignal.IsChecked), RegistryValueKind.DWord);
+                myKey.SetValue("KeepDate", BoolToInt((bool)checkBoxKeepDate.IsChecked), RegistryValueKind.DWord);
+                myKey.SetValue("AddNumber", BoolToInt((bool)radioAddNumber.IsChecked), RegistryValueKind.DWord);
+                myKey.SetValue("AddCustom", BoolToInt((bool)radioAddCustom.IsChecked), RegistryValueKind.DWord);
+                myKey.SetValue("KeepName", BoolToInt((bool)radioKeepName.IsChecked), RegistryValueKind.DWord);
                 // No kind given. SetValue with a string stores a REG_SZ, which the string cast
                 // above reads back.
                 myKey.SetValue("CustomString", txtCustomString.Text);
-                myKey.SetValue("UseBlackBorder", 1, RegistryValueKind.DWord);
-                myKey.SetValue("UseWhiteBorder", 0, RegistryValueKind.DWord);
-                myKey.SetValue("ConvertOnly", 0, RegistryValueKind.DWord);
+                myKey.SetValue("UseBlackBorder", BoolToInt((bool)radioUseBlackBorder.IsChecked), RegistryValueKind.DWord);
+                myKey.SetValue("UseWhiteBorder", BoolToInt((bool)radioUseWhiteBorder.IsChecked), RegistryValueKind.DWord);
+                myKey.SetValue("ConvertOnly", BoolToInt((bool)checkBoxConvertOnly.IsChecked), RegistryValueKind.DWord);
                 myKey.SetValue("ConvOnlyValue", (int)sliderConvert.Value, RegistryValueKind.DWord);
             }
+            myKey.Close();
         }
 
         public void CloseControl()
@@ -263,6 +264,7 @@ namespace MakeMe3D
             else { myKey.SetValue("UseWhiteBorder", 0, RegistryValueKind.DWord); }
             myKey.SetValue("ConvertOnly", BoolToInt((bool)checkBoxConvertOnly.IsChecked), RegistryValueKind.DWord);
             myKey.SetValue("ConvOnlyValue", (int)sliderConvert.Value, RegistryValueKind.DWord);
+            myKey.Close();
 
             // Called directly with null sender and args, so that handler must not use them.
             mainWindow.btnHideSettings_Click(null, null);

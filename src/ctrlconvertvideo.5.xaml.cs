@@ -58,8 +58,8 @@ namespace MakeMe3D
                 // test if drive is inserted
                 if (!fileinfo.Exists)
                 {
-                    // If the title's file is missing, a message is shown and the method returns
-                    // without advancing the index or resetting the batch counters.
+                    // If the title's file is missing, a message is shown before the title is
+                    // skipped.
                     string sXMLPath = AppDomain.CurrentDomain.BaseDirectory;
                     sXMLPath += @"MakeMe3D.xml";
                     XmlDocument xmlDoc = new XmlDocument();
@@ -71,6 +71,10 @@ namespace MakeMe3D
 
                     wndMessage msg = new wndMessage(node.Value);
                     msg.ShowDialog();
+                    // The title is skipped and the batch goes on with the next selected one, so
+                    // the last call still resets the batch.
+                    iCurConvertIndex++;
+                    ConvertDVDList();
                     return;
                 }
 
@@ -224,13 +228,14 @@ namespace MakeMe3D
                 btnCancelConvert.Visibility = Visibility.Hidden;
 
                 // On cancel, the user is offered deletion of the last output path reported by
-                // OnConvertProgress, which is the partly written file.
+                // OnConvertProgress, which is the partly written file. Before the first report
+                // there is no path and nothing is deleted.
                 if (bConvertCanceled)
                 {
                     bConvertCanceled = false;
                     //Remove last Converted Files
                     wndDelResolution wndDel = new wndDelResolution(null);
-                    if ((bool)wndDel.ShowDialog())
+                    if ((bool)wndDel.ShowDialog() && sCurConvertPath != null)
                     {
                         System.IO.File.Delete(sCurConvertPath);
                     }
