@@ -713,15 +713,19 @@ namespace MakeMe3D
             }
             if (nodeCh != null)
             {              
-                if (comboChannels.SelectedIndex == 0)
+                // The channel combo is enabled exactly when the profile has a stereo setting.
+                if (comboChannels.IsEnabled)
                 {
-                    // "3" maps to channel index 0, the same mapping SyncVideoProfile uses when
-                    // reading the value back.
-                    nodeCh.Value = "3";
-                }
-                else
-                {
-                    nodeCh.Value = "0";
+                    if (comboChannels.SelectedIndex == 0)
+                    {
+                        // "3" maps to channel index 0, the same mapping SyncVideoProfile uses when
+                        // reading the value back.
+                        nodeCh.Value = "3";
+                    }
+                    else
+                    {
+                        nodeCh.Value = "0";
+                    }
                 }
             }
             try
