@@ -229,7 +229,7 @@ namespace MakeMe3D
 				return;
 			}
 
-			double pos = GetCurrentPosistion();
+			double pos = GetCurrentPosition();
 			slider.Value = pos;
 
 			string sTime = TimeSpan.FromSeconds((int)pos).ToString(@"hh\:mm\:ss");
@@ -789,7 +789,7 @@ namespace MakeMe3D
 		/// <summary>
 		/// The method returns 0.0 when there is no player or the query throws.
 		/// </summary>
-		public double GetCurrentPosistion()
+		public double GetCurrentPosition()
 		{
 			double pos = 0.0;
 
@@ -804,7 +804,7 @@ namespace MakeMe3D
 			return pos;
 		}
 
-		public void SetCurrentPosistion(double pos)
+		public void SetCurrentPosition(double pos)
 		{
 			try
 			{

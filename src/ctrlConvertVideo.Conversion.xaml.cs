@@ -393,10 +393,10 @@ namespace MakeMe3D
                 string sStopTime = sHours + " : " + sMins + " : " + sSeconds;
 
                 // set final time
-                if (tLastSecRemainig < secRemain || tLastSecRemainig == 0)
+                if (tLastSecRemaining < secRemain || tLastSecRemaining == 0)
                 {
                     txtConvertStopTime.Text = sStopTime;
-                    tLastSecRemainig = secRemain;
+                    tLastSecRemaining = secRemain;
                 }
             }
         }
@@ -433,7 +433,7 @@ namespace MakeMe3D
             iCurConvertIndex++;
 
             // reset last second time
-            tLastSecRemainig = 0;
+            tLastSecRemaining = 0;
 
             if (((EBEPF3DMode)((ucComboItem)combo3DMode.Items[combo3DMode.SelectedIndex]).Tag) == EBEPF3DMode.BEPF_NOSTEREO_LH)
             {

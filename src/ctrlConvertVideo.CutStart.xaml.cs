@@ -179,7 +179,7 @@ namespace MakeMe3D
 
         private void CreateSingleScreenshot(string outname)
         {
-            ctrlPreviewPlayer.GetCurrentPosistion();
+            ctrlPreviewPlayer.GetCurrentPosition();
             try
             {
                 // Only the " MakeMe3D.jpg" capture is written to disk.
@@ -203,7 +203,7 @@ namespace MakeMe3D
 
         private void CreateScreenshots(string outname)
         {
-            ctrlPreviewPlayer.GetCurrentPosistion();
+            ctrlPreviewPlayer.GetCurrentPosition();
             // Duration is truncated to whole units before dividing.
             int lLen = (int)ctrlPreviewPlayer.GetCurrentDuration();
             int szSize = (int)mainWindow.ucSettings.sliderScreenshot.Value;
@@ -214,7 +214,7 @@ namespace MakeMe3D
             for (int i = 1; i <= (lLen / szSize); i++)
             {
                 // Seeks before each capture so every frame comes from its own position.
-                ctrlPreviewPlayer.SetCurrentPosistion(i * szSize);
+                ctrlPreviewPlayer.SetCurrentPosition(i * szSize);
 
                 try
                 {
@@ -265,14 +265,14 @@ namespace MakeMe3D
 
         private void btnSetStart_Click(object sender, RoutedEventArgs e)
         {
-            dStartPosition = contrCutPlayer.GetCurrentPosistion();
+            dStartPosition = contrCutPlayer.GetCurrentPosition();
             // Labels and duration are recomputed after every marker change.
             CalculateValues();
         }
 
         private void btnSetStop_Click(object sender, RoutedEventArgs e)
         {
-            dStopPosition = contrCutPlayer.GetCurrentPosistion();
+            dStopPosition = contrCutPlayer.GetCurrentPosition();
             CalculateValues();
         }
 
@@ -556,7 +556,7 @@ namespace MakeMe3D
         {
             try
             {
-                contrCutPlayer.SetCurrentPosistion(playerCutSlider.Value);
+                contrCutPlayer.SetCurrentPosition(playerCutSlider.Value);
             }
             catch (Exception ex)
             {

@@ -289,19 +289,19 @@ namespace MakeMe3D
                 if (iSelCount > 1) return;
 
                 // get active selected item
-                int iSelcetedInd = listViewVideoFiles.SelectedIndex;
+                int iSelectedIndex = listViewVideoFiles.SelectedIndex;
 
                 // SelectedIndex is used directly as an index into the bound collection. This only
                 // holds while ItemsSource is this ObservableCollection type and the list view
                 // neither sorts nor filters it, so view order matches source order.
                 ObservableCollection<VideoFileListData.VideoFileListItem> returnList = listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListData.VideoFileListItem>;
                 // get selected video item
-                VideoFileListData.VideoFileListItem oItem = returnList[iSelcetedInd];
+                VideoFileListData.VideoFileListItem oItem = returnList[iSelectedIndex];
 
                 // Play state and position are read before ClosePlayerWindow so that the reopened
                 // preview can return to the same spot and keep playing.
                 controlMiniPlayer.ePLAY_STATE currentState = ctrlPreviewPlayer.GetState();
-                double currentPosistion = ctrlPreviewPlayer.GetCurrentPosistion();
+                double currentPosition = ctrlPreviewPlayer.GetCurrentPosition();
 
                 ctrlPreviewPlayer.ClosePlayerWindow();
                 ctrlPreviewPlayer.miniPlayer_OpenFile(oItem.FileName, oItem.FileLink, bOnSingle, swap, bMaintain, oItem.Angle, mainWindow.ucSettings.sPreviewProfileLink);
@@ -311,7 +311,7 @@ namespace MakeMe3D
                 // settings change restores the position again.
                 if (!bFILESelectionChanged)
                 {
-                    ctrlPreviewPlayer.SetCurrentPosistion(currentPosistion);
+                    ctrlPreviewPlayer.SetCurrentPosition(currentPosition);
                 }
                 else
                     bFILESelectionChanged = false;
@@ -337,16 +337,16 @@ namespace MakeMe3D
                 if (iSelCount > 1) return;
 
                 // get active selected item
-                int iSelcetedInd = listViewVideoDVD.SelectedIndex;
+                int iSelectedIndex = listViewVideoDVD.SelectedIndex;
 
                 // SelectedIndex indexes the bound collection directly. ItemsSource must be this
                 // ObservableCollection type, shown in source order.
                 ObservableCollection<VideoDVDListData.VideoDVDListItem> returnList = listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>;
                 // get selected video item
-                VideoDVDListData.VideoDVDListItem oItem = returnList[iSelcetedInd];
+                VideoDVDListData.VideoDVDListItem oItem = returnList[iSelectedIndex];
 
                 controlMiniPlayer.ePLAY_STATE currentState = ctrlPreviewPlayer.GetState();
-                double currentPosistion = ctrlPreviewPlayer.GetCurrentPosistion();
+                double currentPosition = ctrlPreviewPlayer.GetCurrentPosition();
 
                 ctrlPreviewPlayer.ClosePlayerWindow();
                 // The start time is divided by 10,000,000 before it is passed on, so 900,000,000
@@ -358,7 +358,7 @@ namespace MakeMe3D
                 // flag is consumed here.
                 if (!bDVDSelectionChanged)
                 {
-                    ctrlPreviewPlayer.SetCurrentPosistion(currentPosistion);
+                    ctrlPreviewPlayer.SetCurrentPosition(currentPosition);
                 }
                 else
                     bDVDSelectionChanged = false;

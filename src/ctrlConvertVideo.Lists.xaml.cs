@@ -1101,7 +1101,7 @@ namespace MakeMe3D
             {
                 // Seeking happens once, on release, to the slider's final value. A failed seek is
                 // ignored, and the flag is cleared either way.
-                ctrlPreviewPlayer.SetCurrentPosistion(playerSlider.Value);
+                ctrlPreviewPlayer.SetCurrentPosition(playerSlider.Value);
             }
             catch (Exception)
             {

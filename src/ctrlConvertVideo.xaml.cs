@@ -41,7 +41,7 @@ namespace MakeMe3D
         private int iListFileCount;
         private int iSelectedAll;
         private int iSelectedCur;
-        private double tLastSecRemainig;
+        private double tLastSecRemaining;
         private int iVminBitrate;
         private int iVmedBitrate;
         private int iVmaxBitrate;
