@@ -14,7 +14,7 @@ namespace MakeMe3D
         public bool bAbortConvert;
         public bool bErrorConvert;
         public int iCurrentConvertIndex;
-        private ctrlConvertVideo mainWindow;
+        private ctrlConvertVideo ctrlConvert;
         private CHDX4MediaConverterImpl oBatchEncoder;
         public string sCurrentInputFile;
 
@@ -36,7 +36,7 @@ namespace MakeMe3D
         /// </summary>
         public void AddVideoFile(ctrlConvertVideo ctrl, bool bOverwrite, string inputfile, string filename, string outputpath, string fileextension, string profilestring, double cutstart, double cutstop, bool bEnhance, int iEnhanceLevel, bool bAutoColor, int iAngle)
         {
-            this.mainWindow = ctrl;
+            this.ctrlConvert = ctrl;
             // The path is joined by plain concatenation, so outputpath must end with a separator:
             // "C:\out\" + "clip" + "." + "avi".
             string outputfile = outputpath + filename + "." + fileextension;
@@ -91,10 +91,10 @@ namespace MakeMe3D
             videoProcessor.AddFilter(videoEnhancer);
             IHDX4MediaConverterFilter videoConverter = null;
             converterManager.CreateFilter(EBEProcessingFilterType.PROCFILTER_VIDEO_3D, out videoConverter);
-            string thisM = null;
-            string thisM2 = null;
-            EBEProcessingFilterType thisEBE = (EBEProcessingFilterType) (-1);
-            videoConverter.GetDescription(out thisM, out thisM2, out thisEBE);
+            string friendlyGUI2 = null;
+            string fullDescription2 = null;
+            EBEProcessingFilterType videoConverterID = (EBEProcessingFilterType) (-1);
+            videoConverter.GetDescription(out friendlyGUI2, out fullDescription2, out videoConverterID);
             IHDX4MediaConverterFiltersSettingsZones zoneContainer2 = null;
             videoConverter.GetSettingsZones(out zoneContainer2);
             IHDX4MediaConverterFiltersSettings customZoneSettings2 = null;
@@ -104,18 +104,18 @@ namespace MakeMe3D
             IHDX4MCFVideo3DSettings zoneSettings2 = (IHDX4MCFVideo3DSettings) customZoneSettings2;
             // The selected item's Tag is unboxed to EBEPF3DMode. A SelectedIndex of -1 throws
             // ArgumentOutOfRangeException, and a Tag of another type throws InvalidCastException.
-            int index = this.mainWindow.combo3DMode.SelectedIndex;
-            zoneSettings2.Set3DMode((EBEPF3DMode) ((ucComboItem) this.mainWindow.combo3DMode.Items[index]).Tag);
+            int index = this.ctrlConvert.combo3DMode.SelectedIndex;
+            zoneSettings2.Set3DMode((EBEPF3DMode) ((ucComboItem) this.ctrlConvert.combo3DMode.Items[index]).Tag);
             // IsChecked.Value throws InvalidOperationException when the box is in its
             // indeterminate (null) state.
-            bool bFlip = this.mainWindow.check3DFlip.IsChecked.Value;
+            bool bFlip = this.ctrlConvert.check3DFlip.IsChecked.Value;
             zoneSettings2.SetFlip(bFlip);
-            double brightness = this.mainWindow.slider3Dbrightness.Value;
+            double brightness = this.ctrlConvert.slider3Dbrightness.Value;
             // Slider values are halved and truncated toward zero: 15 gives 7, and -3 gives -1.
             zoneSettings2.SetBrightness((int) (brightness / 2.0));
-            double depth = this.mainWindow.slider3Ddepth.Value;
+            double depth = this.ctrlConvert.slider3Ddepth.Value;
             zoneSettings2.SetDepthEffect((int) (depth / 2.0));
-            double hshift = this.mainWindow.slider3Dframes.Value;
+            double hshift = this.ctrlConvert.slider3Dframes.Value;
             // The frame offset is not scaled, only truncated: 2.9 gives 2.
             zoneSettings2.SetFrameOffset((int) hshift);
             // These settings come from Application.Current.MainWindow, not from ctrl. The main
@@ -158,7 +158,7 @@ namespace MakeMe3D
         /// </summary>
         public void AddVideoDVD(ctrlConvertVideo ctrl, bool bOverwrite, string inputpath, int title, string outputpath, double start, double stop, int langIndex, int subpicIndex, string filename, string fileextension, string profilestring, double cutstart, double cutstop, bool bEnhance, int iEnhanceLevel, bool bAutoColor, int iAngle)
         {
-            this.mainWindow = ctrl;
+            this.ctrlConvert = ctrl;
             string outputfile = outputpath + filename + "." + fileextension;
             System.IO.FileInfo fi = new System.IO.FileInfo(outputfile);
             if (!bOverwrite)
@@ -205,10 +205,10 @@ namespace MakeMe3D
             videoProcessor.AddFilter(videoEnhancer);
             IHDX4MediaConverterFilter videoConverter = null;
             converterManager.CreateFilter(EBEProcessingFilterType.PROCFILTER_VIDEO_3D, out videoConverter);
-            string thisM = null;
-            string thisM2 = null;
-            EBEProcessingFilterType thisEBE = (EBEProcessingFilterType) (-1);
-            videoConverter.GetDescription(out thisM, out thisM2, out thisEBE);
+            string friendlyGUI2 = null;
+            string fullDescription2 = null;
+            EBEProcessingFilterType videoConverterID = (EBEProcessingFilterType) (-1);
+            videoConverter.GetDescription(out friendlyGUI2, out fullDescription2, out videoConverterID);
             IHDX4MediaConverterFiltersSettingsZones zoneContainer2 = null;
             videoConverter.GetSettingsZones(out zoneContainer2);
             IHDX4MediaConverterFiltersSettings customZoneSettings2 = null;
@@ -216,15 +216,15 @@ namespace MakeMe3D
             EBEProcessingFilterType zoneId2 = (EBEProcessingFilterType) (-1);
             customZoneSettings2.GetID(out zoneId2);
             IHDX4MCFVideo3DSettings zoneSettings2 = (IHDX4MCFVideo3DSettings) customZoneSettings2;
-            int index = this.mainWindow.combo3DMode.SelectedIndex;
-            zoneSettings2.Set3DMode((EBEPF3DMode) ((ucComboItem) this.mainWindow.combo3DMode.Items[index]).Tag);
-            bool bFlip = this.mainWindow.check3DFlip.IsChecked.Value;
+            int index = this.ctrlConvert.combo3DMode.SelectedIndex;
+            zoneSettings2.Set3DMode((EBEPF3DMode) ((ucComboItem) this.ctrlConvert.combo3DMode.Items[index]).Tag);
+            bool bFlip = this.ctrlConvert.check3DFlip.IsChecked.Value;
             zoneSettings2.SetFlip(bFlip);
-            double brightness = this.mainWindow.slider3Dbrightness.Value;
+            double brightness = this.ctrlConvert.slider3Dbrightness.Value;
             zoneSettings2.SetBrightness((int) (brightness / 2.0));
-            double depth = this.mainWindow.slider3Ddepth.Value;
+            double depth = this.ctrlConvert.slider3Ddepth.Value;
             zoneSettings2.SetDepthEffect((int) (depth / 2.0));
-            double hshift = this.mainWindow.slider3Dframes.Value;
+            double hshift = this.ctrlConvert.slider3Dframes.Value;
             zoneSettings2.SetFrameOffset((int) hshift);
             zoneSettings2.SetFeatureCount((int) (System.Windows.Application.Current.MainWindow as Window1).ucSettings.featureSlider.Value);
             if ((System.Windows.Application.Current.MainWindow as Window1).ucConvertVideo.checkBoxNoFlow.IsChecked == false)
@@ -285,12 +285,12 @@ namespace MakeMe3D
 
         public void OnBatchEncoderProgress(int iProgressValue, string outputfile)
         {
-            this.mainWindow.OnConvertProgress(iProgressValue, outputfile);
+            this.ctrlConvert.OnConvertProgress(iProgressValue, outputfile);
         }
 
         public void OnBatchEncoderStop()
         {
-            this.mainWindow.OnConvertStop();
+            this.ctrlConvert.OnConvertStop();
         }
 
         /// <summary>

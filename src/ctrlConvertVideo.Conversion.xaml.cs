@@ -27,7 +27,7 @@ namespace MakeMe3D
 
     public partial class ctrlConvertVideo : System.Windows.Controls.UserControl
     {
-        #region convert from file list
+        #region convert from DVD list
         /// <summary>
         /// This queues and runs one selected DVD title. OnConvertStop advances the index and calls
         /// back here, so each call handles one title until the list runs out. The last call resets
@@ -89,9 +89,9 @@ namespace MakeMe3D
                 }
 
                 bConvertCanceled = false;
-                bool bFlip = false;
-                int iType = 0;
-                bool bIsLast = false;
+                bool bEnhance = false;
+                int iEnhanceLevel = 0;
+                bool bAutoColor = false;
                 bool bDefaultName = false;
                 if (mainWindow.ucSettings.radioKeepName.IsChecked == true)
                     bDefaultName = true;
@@ -181,7 +181,7 @@ namespace MakeMe3D
                 if (!mainWindow.g_bIsRegistered)
                     fCutStopPos = 300;
                 
-                cEncoder.AddVideoDVD(this, bDefaultName, curItem.FileLink, curItem.iTitle, TextboxConvertPath.Text, fStartTime, fDuration, iLanguage, iSubpicture, sFileName, g_sExtension, g_sProfile, fCutStartPos, fCutStopPos, bFlip, iType, bIsLast, curItem.Angle);
+                cEncoder.AddVideoDVD(this, bDefaultName, curItem.FileLink, curItem.iTitle, TextboxConvertPath.Text, fStartTime, fDuration, iLanguage, iSubpicture, sFileName, g_sExtension, g_sProfile, fCutStartPos, fCutStopPos, bEnhance, iEnhanceLevel, bAutoColor, curItem.Angle);
                 // This is counted before Run so progress shows the title being converted as
                 // 1-based, for example "1 / 3".
                 iSelectedCur++;

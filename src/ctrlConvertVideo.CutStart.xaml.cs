@@ -205,16 +205,16 @@ namespace MakeMe3D
         {
             ctrlPreviewPlayer.GetCurrentPosition();
             // Duration is truncated to whole units before dividing.
-            int lLen = (int)ctrlPreviewPlayer.GetCurrentDuration();
-            int szSize = (int)mainWindow.ucSettings.sliderScreenshot.Value;
+            int iDuration = (int)ctrlPreviewPlayer.GetCurrentDuration();
+            int iInterval = (int)mainWindow.ucSettings.sliderScreenshot.Value;
 
             // Shot count is integer division. With a duration of 95 and a step of 10, nine shots
             // are taken at 10 through 90, never at position 0. The slider step must be at least 1,
             // or this divides by zero.
-            for (int i = 1; i <= (lLen / szSize); i++)
+            for (int i = 1; i <= (iDuration / iInterval); i++)
             {
                 // Seeks before each capture so every frame comes from its own position.
-                ctrlPreviewPlayer.SetCurrentPosition(i * szSize);
+                ctrlPreviewPlayer.SetCurrentPosition(i * iInterval);
 
                 try
                 {
@@ -770,8 +770,8 @@ namespace MakeMe3D
 
             // Keeps only the last character. A missing separator is appended, so "C:\Videos"
             // becomes "C:\Videos\" while "C:\" stays as is.
-            string test = path.Remove(0, (path.Length - 1));
-            if (test != "\\")
+            string sLastChar = path.Remove(0, (path.Length - 1));
+            if (sLastChar != "\\")
             {
                 path += "\\";
             }
@@ -843,10 +843,10 @@ namespace MakeMe3D
                 // Already false here, since the condition above only lets an uncancelled batch in.
                 bConvertCanceled = false;
 
-                // specify if video access should be quick / slow
-                bool blQuickVideoAccess = false;
-                int iBitrate = 0;
-                bool bNewType = false;
+                // the video is converted without enhancement
+                bool bEnhance = false;
+                int iEnhanceLevel = 0;
+                bool bAutoColor = false;
                 bool bKeepName = false;
                 if (mainWindow.ucSettings.radioKeepName.IsChecked == true)
                 {
@@ -930,7 +930,7 @@ namespace MakeMe3D
 
                 // dStart and dStop are both 0 when no cut applies, unless convert-only or the demo
                 // limit set them above.
-                cEncoder.AddVideoFile(this, bKeepName, tempVF.FileLink, fileName, TextboxConvertPath.Text, g_sExtension, g_sProfile, dStart, dStop, blQuickVideoAccess, iBitrate, bNewType, iAngle);
+                cEncoder.AddVideoFile(this, bKeepName, tempVF.FileLink, fileName, TextboxConvertPath.Text, g_sExtension, g_sProfile, dStart, dStop, bEnhance, iEnhanceLevel, bAutoColor, iAngle);
                 // Counts items handed to the encoder, one per call of this method.
                 iSelectedCur++;
                 try

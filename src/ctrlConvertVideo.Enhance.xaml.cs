@@ -264,12 +264,12 @@ namespace MakeMe3D
         private void EnhancePlayer()
         {
             if (!bAppInitialized) return;
-            bool bOnSingle = false;
-            int swap = 0;
-            bool bMaintain = false;
+            bool bEnhance = false;
+            int iEnhance = 0;
+            bool bAutoColor = false;
 
-            // The bOnSingle, swap and bMaintain values are always passed as false, 0 and false for
-            // both sources.
+            // The bEnhance, iEnhance and bAutoColor values are always passed as false, 0 and false
+            // for both sources.
             if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_FILE)
             {
                 if (listViewVideoFiles.Items.Count <= 0) return;
@@ -294,9 +294,9 @@ namespace MakeMe3D
                 // SelectedIndex is used directly as an index into the bound collection. This only
                 // holds while ItemsSource is this ObservableCollection type and the list view
                 // neither sorts nor filters it, so view order matches source order.
-                ObservableCollection<VideoFileListData.VideoFileListItem> returnList = listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListData.VideoFileListItem>;
+                ObservableCollection<VideoFileListData.VideoFileListItem> videoList = listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListData.VideoFileListItem>;
                 // get selected video item
-                VideoFileListData.VideoFileListItem oItem = returnList[iSelectedIndex];
+                VideoFileListData.VideoFileListItem oItem = videoList[iSelectedIndex];
 
                 // Play state and position are read before ClosePlayerWindow so that the reopened
                 // preview can return to the same spot and keep playing.
@@ -304,7 +304,7 @@ namespace MakeMe3D
                 double currentPosition = ctrlPreviewPlayer.GetCurrentPosition();
 
                 ctrlPreviewPlayer.ClosePlayerWindow();
-                ctrlPreviewPlayer.miniPlayer_OpenFile(oItem.FileName, oItem.FileLink, bOnSingle, swap, bMaintain, oItem.Angle, mainWindow.ucSettings.sPreviewProfileLink);
+                ctrlPreviewPlayer.miniPlayer_OpenFile(oItem.FileName, oItem.FileLink, bEnhance, iEnhance, bAutoColor, oItem.Angle, mainWindow.ucSettings.sPreviewProfileLink);
 
                 // The position is carried over only when the same item was reloaded with new
                 // settings. After a selection change the flag is cleared here, so the next
@@ -341,9 +341,9 @@ namespace MakeMe3D
 
                 // SelectedIndex indexes the bound collection directly. ItemsSource must be this
                 // ObservableCollection type, shown in source order.
-                ObservableCollection<VideoDVDListData.VideoDVDListItem> returnList = listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>;
+                ObservableCollection<VideoDVDListData.VideoDVDListItem> videoList = listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>;
                 // get selected video item
-                VideoDVDListData.VideoDVDListItem oItem = returnList[iSelectedIndex];
+                VideoDVDListData.VideoDVDListItem oItem = videoList[iSelectedIndex];
 
                 controlMiniPlayer.ePLAY_STATE currentState = ctrlPreviewPlayer.GetState();
                 double currentPosition = ctrlPreviewPlayer.GetCurrentPosition();
@@ -352,7 +352,7 @@ namespace MakeMe3D
                 // The start time is divided by 10,000,000 before it is passed on, so 900,000,000
                 // becomes 90. The selected language and subpicture indexes must lie within
                 // ColLanguageIDs and ColSubpictureIDs.
-                ctrlPreviewPlayer.miniPlayer_OpenDVD(oItem.FileLink, oItem.iTitle, (int)oItem.ColLanguageIDs[oItem.iSelectedLanguage], (int)oItem.ColSubpictureIDs[oItem.iSelectedSubpicture], oItem.lStartTime / 10000000, bOnSingle, swap, bMaintain, oItem.Angle, mainWindow.ucSettings.sPreviewProfileLink);
+                ctrlPreviewPlayer.miniPlayer_OpenDVD(oItem.FileLink, oItem.iTitle, (int)oItem.ColLanguageIDs[oItem.iSelectedLanguage], (int)oItem.ColSubpictureIDs[oItem.iSelectedSubpicture], oItem.lStartTime / 10000000, bEnhance, iEnhance, bAutoColor, oItem.Angle, mainWindow.ucSettings.sPreviewProfileLink);
 
                 // The position is kept only when the same title is reloaded. The selection-changed
                 // flag is consumed here.
@@ -525,8 +525,8 @@ namespace MakeMe3D
             VideoFileListData.VideoFileListItem itemVideoFileList = addVideoFile(path);
             if (itemVideoFileList != null)
             {
-                ObservableCollection<VideoFileListData.VideoFileListItem> returnList = listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListData.VideoFileListItem>;
-                returnList.Add(itemVideoFileList);
+                ObservableCollection<VideoFileListData.VideoFileListItem> videoList = listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListData.VideoFileListItem>;
+                videoList.Add(itemVideoFileList);
             }
 
             // update media count
@@ -578,8 +578,8 @@ namespace MakeMe3D
 
                         if (itemVideoFileList != null)
                         {
-                            ObservableCollection<VideoFileListData.VideoFileListItem> returnList = listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListData.VideoFileListItem>;
-                            returnList.Add(itemVideoFileList);
+                            ObservableCollection<VideoFileListData.VideoFileListItem> videoList = listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListData.VideoFileListItem>;
+                            videoList.Add(itemVideoFileList);
                         }
                     }
 

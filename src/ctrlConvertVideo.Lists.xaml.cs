@@ -53,8 +53,8 @@ namespace MakeMe3D
             string sFolder = openFolderDialog.SelectedPath;
             // This keeps only the last character. "C:\Videos" gives "s", so a backslash is
             // appended. A drive root such as "D:\" already ends with one and is left alone.
-            string sTest = sFolder.Remove(0, sFolder.Length - 1);
-            if (sTest != "\\")
+            string sLastChar = sFolder.Remove(0, sFolder.Length - 1);
+            if (sLastChar != "\\")
             {
                 sFolder += "\\";
             }
@@ -194,15 +194,15 @@ namespace MakeMe3D
                 {
                     file = aFiles[i];
 
-                    string sTest = file;
+                    string sExtension = file;
                     int index;
                     // The extension is taken after the last dot and without it: "clip.MP4" gives
                     // "mp4" after ToLower. A name with no dot yields -1, so Remove(0, 0) tests the
                     // whole path. The folder branch passes file.Extension instead, which keeps the
                     // dot.
-                    index = sTest.LastIndexOf(".");
-                    sTest = sTest.Remove(0, index + 1);
-                    if (stdFileFilter.Contains(sTest.ToLower()))
+                    index = sExtension.LastIndexOf(".");
+                    sExtension = sExtension.Remove(0, index + 1);
+                    if (stdFileFilter.Contains(sExtension.ToLower()))
                     {
                         vList = addVideoFile(file);
                         if (vList != null)
@@ -354,9 +354,9 @@ namespace MakeMe3D
 
             // Everything from the last backslash on is cut off. "C:\Videos\clip.mp4" gives
             // "C:\Videos", which Process.Start opens through the shell.
-            string sTest = obj.FileLink.Remove(obj.FileLink.LastIndexOf("\\"));
+            string sFolderPath = obj.FileLink.Remove(obj.FileLink.LastIndexOf("\\"));
 
-            Process.Start(sTest);
+            Process.Start(sFolderPath);
         }
 
         private void menuCheckItem_Click(object sender, RoutedEventArgs e)
@@ -588,8 +588,8 @@ namespace MakeMe3D
             string sFolder = openFolderDialog.SelectedPath;
             // This keeps only the last character, so a backslash is appended unless the path
             // already ends with one, as "E:\" does.
-            string sTest = sFolder.Remove(0, sFolder.Length - 1);
-            if (sTest != "\\")
+            string sLastChar = sFolder.Remove(0, sFolder.Length - 1);
+            if (sLastChar != "\\")
             {
                 sFolder += "\\";
             }
@@ -904,9 +904,9 @@ namespace MakeMe3D
 
             // Everything from the last backslash on is cut off, leaving the folder that holds the
             // FileLink file.
-            string sTest = obj.FileLink.Remove(obj.FileLink.LastIndexOf("\\"));
+            string sFolderPath = obj.FileLink.Remove(obj.FileLink.LastIndexOf("\\"));
 
-            Process.Start(sTest);
+            Process.Start(sFolderPath);
         }
 
         private void menuDVDCheckItem_Click(object sender, RoutedEventArgs e)

@@ -21,26 +21,26 @@ namespace MakeMe3D
         private void LoadSettings()
         {
             string registryKey = mainWindow.g_sAppRegKey + "\\Video";
-            // A missing key gives a null layersKey, and a missing value gives a null that fails
+            // A missing key gives a null videoKey, and a missing value gives a null that fails
             // the casts. Either way the catch runs and stores the current control values as the
             // defaults. If the failure happens partway, the controls set before it keep their
             // stored values and are written back together with the rest.
             try
             {
-                Microsoft.Win32.RegistryKey layersKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryKey);
+                Microsoft.Win32.RegistryKey videoKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryKey);
 
                 // Values are written as DWord and come back as boxed ints. Unboxing them straight
                 // to double would throw, so they are unboxed to int first and then widened.
-                this.combo3DMode.SelectedIndex = (int)layersKey.GetValue("3DMode");
-                this.comboFormat.SelectedIndex = (int)layersKey.GetValue("Format");
-                this.comboType.SelectedIndex = (int)layersKey.GetValue("Type");
-                this.convertQualitySlider.Value = (double)(int)layersKey.GetValue("ConvertQuality");
-                this.slider3Dbrightness.Value = (double)(int)layersKey.GetValue("BrightnessLevel");
-                this.slider3Ddepth.Value = (double)(int)layersKey.GetValue("DepthLevel");
-                this.slider3Dframes.Value = (double)(int)layersKey.GetValue("FramesLevel");
-                this.volSlider.Value = (double)(int)layersKey.GetValue("Volume");
+                this.combo3DMode.SelectedIndex = (int)videoKey.GetValue("3DMode");
+                this.comboFormat.SelectedIndex = (int)videoKey.GetValue("Format");
+                this.comboType.SelectedIndex = (int)videoKey.GetValue("Type");
+                this.convertQualitySlider.Value = (double)(int)videoKey.GetValue("ConvertQuality");
+                this.slider3Dbrightness.Value = (double)(int)videoKey.GetValue("BrightnessLevel");
+                this.slider3Ddepth.Value = (double)(int)videoKey.GetValue("DepthLevel");
+                this.slider3Dframes.Value = (double)(int)videoKey.GetValue("FramesLevel");
+                this.volSlider.Value = (double)(int)videoKey.GetValue("Volume");
                 
-                if ((int)layersKey.GetValue("flip3D") == 1)
+                if ((int)videoKey.GetValue("flip3D") == 1)
                 {
                     this.check3DFlip.IsChecked = true;
                 }
@@ -49,7 +49,7 @@ namespace MakeMe3D
                     this.check3DFlip.IsChecked = false;
                 }
 
-                if ((int)layersKey.GetValue("AutoFormat") == 1)
+                if ((int)videoKey.GetValue("AutoFormat") == 1)
                 {
                     this.checkAutoFormat.IsChecked = true;
                 }
@@ -58,78 +58,78 @@ namespace MakeMe3D
                     this.checkAutoFormat.IsChecked = false;
                 }
 
-                this.TextboxConvertPath.Text = (string)layersKey.GetValue("Path");
+                this.TextboxConvertPath.Text = (string)videoKey.GetValue("Path");
                 
-                int iNoFlow = (int)layersKey.GetValue("NoFlow");
+                int iNoFlow = (int)videoKey.GetValue("NoFlow");
                 this.checkBoxNoFlow.IsChecked = IntToBool(iNoFlow);
 
-                int iSwitchDirection = (int)layersKey.GetValue("SwitchDirection");
+                int iSwitchDirection = (int)videoKey.GetValue("SwitchDirection");
                 this.checkBoxSwitchDirection.IsChecked = IntToBool(iSwitchDirection);
-                layersKey.Close();
+                videoKey.Close();
             }
             catch
             {
-                Microsoft.Win32.RegistryKey layersKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registryKey);
-                layersKey.SetValue("3DMode", this.combo3DMode.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-                layersKey.SetValue("Format", this.comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-                layersKey.SetValue("Type", this.comboType.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-                layersKey.SetValue("ConvertQuality", this.convertQualitySlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
-                layersKey.SetValue("BrightnessLevel", this.slider3Dbrightness.Value, Microsoft.Win32.RegistryValueKind.DWord);
-                layersKey.SetValue("DepthLevel", this.slider3Ddepth.Value, Microsoft.Win32.RegistryValueKind.DWord);
-                layersKey.SetValue("FramesLevel", this.slider3Dframes.Value, Microsoft.Win32.RegistryValueKind.DWord);
-                layersKey.SetValue("Volume", this.volSlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
+                Microsoft.Win32.RegistryKey videoKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registryKey);
+                videoKey.SetValue("3DMode", this.combo3DMode.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("Format", this.comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("Type", this.comboType.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("ConvertQuality", this.convertQualitySlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("BrightnessLevel", this.slider3Dbrightness.Value, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("DepthLevel", this.slider3Ddepth.Value, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("FramesLevel", this.slider3Dframes.Value, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("Volume", this.volSlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
 
                 if (this.check3DFlip.IsChecked == true)
                 {
-                    layersKey.SetValue("flip3D", 1, Microsoft.Win32.RegistryValueKind.DWord);
+                    videoKey.SetValue("flip3D", 1, Microsoft.Win32.RegistryValueKind.DWord);
                 }
                 else
                 {
-                    layersKey.SetValue("flip3D", 0, Microsoft.Win32.RegistryValueKind.DWord);
+                    videoKey.SetValue("flip3D", 0, Microsoft.Win32.RegistryValueKind.DWord);
                 }
 
                 if (this.checkAutoFormat.IsChecked == true)
                 {
-                    layersKey.SetValue("AutoFormat", 1, Microsoft.Win32.RegistryValueKind.DWord);
+                    videoKey.SetValue("AutoFormat", 1, Microsoft.Win32.RegistryValueKind.DWord);
                 }
                 else
                 {
-                    layersKey.SetValue("AutoFormat", 0, Microsoft.Win32.RegistryValueKind.DWord);
+                    videoKey.SetValue("AutoFormat", 0, Microsoft.Win32.RegistryValueKind.DWord);
                 }
 
-                layersKey.SetValue("Path", this.TextboxConvertPath.Text);
+                videoKey.SetValue("Path", this.TextboxConvertPath.Text);
                 
                 // These two defaults are fixed values, not taken from the check boxes.
-                layersKey.SetValue("NoFlow", 1, Microsoft.Win32.RegistryValueKind.DWord);
-                layersKey.SetValue("SwitchDirection", 0, Microsoft.Win32.RegistryValueKind.DWord);
-                layersKey.Close();
+                videoKey.SetValue("NoFlow", 1, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("SwitchDirection", 0, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.Close();
             }
             // Each remembered folder is read in its own try. A missing one leaves its field
             // unchanged and does not stop the others. The catch above does not write them;
             // SaveSettings writes them once they are set.
             try
             {
-                Microsoft.Win32.RegistryKey layersKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryKey);
-                this.sLastFileDir = (string)layersKey.GetValue("LastFilePath");
-                layersKey.Close();
+                Microsoft.Win32.RegistryKey videoKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryKey);
+                this.sLastFileDir = (string)videoKey.GetValue("LastFilePath");
+                videoKey.Close();
             }
             catch
             {
             }
             try
             {
-                Microsoft.Win32.RegistryKey layersKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryKey);
-                this.sLastFolderDir = (string)layersKey.GetValue("LastFolderPath");
-                layersKey.Close();
+                Microsoft.Win32.RegistryKey videoKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryKey);
+                this.sLastFolderDir = (string)videoKey.GetValue("LastFolderPath");
+                videoKey.Close();
             }
             catch
             {
             }
             try
             {
-                Microsoft.Win32.RegistryKey layersKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryKey);
-                this.sLastDVDDir = (string)layersKey.GetValue("LastDVDPath");
-                layersKey.Close();
+                Microsoft.Win32.RegistryKey videoKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(registryKey);
+                this.sLastDVDDir = (string)videoKey.GetValue("LastDVDPath");
+                videoKey.Close();
             }
             catch
             {
@@ -143,50 +143,50 @@ namespace MakeMe3D
         private void SaveSettings()
         {
             string registryKey = mainWindow.g_sAppRegKey + "\\Video";
-            Microsoft.Win32.RegistryKey layersKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registryKey);
-            layersKey.SetValue("3DMode", this.combo3DMode.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-            layersKey.SetValue("Format", this.comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-            layersKey.SetValue("Type", this.comboType.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-            layersKey.SetValue("ConvertQuality", this.convertQualitySlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
-            layersKey.SetValue("BrightnessLevel", this.slider3Dbrightness.Value, Microsoft.Win32.RegistryValueKind.DWord);
-            layersKey.SetValue("DepthLevel", this.slider3Ddepth.Value, Microsoft.Win32.RegistryValueKind.DWord);
-            layersKey.SetValue("FramesLevel", this.slider3Dframes.Value, Microsoft.Win32.RegistryValueKind.DWord);
-            layersKey.SetValue("Volume", this.volSlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
+            Microsoft.Win32.RegistryKey videoKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registryKey);
+            videoKey.SetValue("3DMode", this.combo3DMode.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+            videoKey.SetValue("Format", this.comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+            videoKey.SetValue("Type", this.comboType.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+            videoKey.SetValue("ConvertQuality", this.convertQualitySlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
+            videoKey.SetValue("BrightnessLevel", this.slider3Dbrightness.Value, Microsoft.Win32.RegistryValueKind.DWord);
+            videoKey.SetValue("DepthLevel", this.slider3Ddepth.Value, Microsoft.Win32.RegistryValueKind.DWord);
+            videoKey.SetValue("FramesLevel", this.slider3Dframes.Value, Microsoft.Win32.RegistryValueKind.DWord);
+            videoKey.SetValue("Volume", this.volSlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
             if (this.check3DFlip.IsChecked == true)
             {
-                layersKey.SetValue("flip3D", 1, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("flip3D", 1, Microsoft.Win32.RegistryValueKind.DWord);
             }
             else
             {
-                layersKey.SetValue("flip3D", 0, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("flip3D", 0, Microsoft.Win32.RegistryValueKind.DWord);
             }
             if (this.checkAutoFormat.IsChecked == true)
             {
-                layersKey.SetValue("AutoFormat", 1, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("AutoFormat", 1, Microsoft.Win32.RegistryValueKind.DWord);
             }
             else
             {
-                layersKey.SetValue("AutoFormat", 0, Microsoft.Win32.RegistryValueKind.DWord);
+                videoKey.SetValue("AutoFormat", 0, Microsoft.Win32.RegistryValueKind.DWord);
             }
-            layersKey.SetValue("Path", this.TextboxConvertPath.Text);
+            videoKey.SetValue("Path", this.TextboxConvertPath.Text);
             // Null paths are skipped, which leaves any stored value in place.
             if (sLastFileDir != null)
             {
-                layersKey.SetValue("LastFilePath", sLastFileDir);
+                videoKey.SetValue("LastFilePath", sLastFileDir);
             }
             if (sLastFolderDir != null)
             {
-                layersKey.SetValue("LastFolderPath", sLastFolderDir);
+                videoKey.SetValue("LastFolderPath", sLastFolderDir);
             }
             if (sLastDVDDir != null)
             {
-                layersKey.SetValue("LastDVDPath", sLastDVDDir);
+                videoKey.SetValue("LastDVDPath", sLastDVDDir);
             }
             // The cast requires both check boxes to hold true or false, not the indeterminate
             // state.
-            layersKey.SetValue("NoFlow", BoolToInt((bool)this.checkBoxNoFlow.IsChecked), Microsoft.Win32.RegistryValueKind.DWord);
-            layersKey.SetValue("SwitchDirection", BoolToInt((bool)this.checkBoxSwitchDirection.IsChecked), Microsoft.Win32.RegistryValueKind.DWord);
-            layersKey.Close();
+            videoKey.SetValue("NoFlow", BoolToInt((bool)this.checkBoxNoFlow.IsChecked), Microsoft.Win32.RegistryValueKind.DWord);
+            videoKey.SetValue("SwitchDirection", BoolToInt((bool)this.checkBoxSwitchDirection.IsChecked), Microsoft.Win32.RegistryValueKind.DWord);
+            videoKey.Close();
         }
 
         /// <summary>

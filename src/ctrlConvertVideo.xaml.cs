@@ -105,9 +105,9 @@ namespace MakeMe3D
             stdUserFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             // This keeps only the last character of the path, so the test below decides whether a
             // trailing backslash must be added.
-            String test = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
+            String sLastChar = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
 
-            if (test == "\\")
+            if (sLastChar == "\\")
             {
                 stdUserFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             }
