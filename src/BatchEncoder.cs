@@ -64,7 +64,7 @@ namespace MakeMe3D
             }
             // The job gets its source, profile, target and part before any streams. It is
             // serialised only after every stream is added.
-            IHDX4MediaConverterJob2 job = (IHDX4MediaConverterJob2) new CHDX4MediaConverterJob2Impl();
+            IHDX4MediaConverterJob2 job = new CHDX4MediaConverterJob2Impl();
             job.CreateFileJob(inputfile);
             job.LoadProfile(profilestring);
             job.SetTargetFileName(outputfile);
@@ -81,7 +81,7 @@ namespace MakeMe3D
             IHDX4MediaConverterFiltersSettingsZones zoneContainer = null;
             videoEnhancer.GetSettingsZones(out zoneContainer);
             IHDX4MediaConverterFiltersSettings customZoneSettings = null;
-            zoneContainer.AddZone((long) 0, (long) 0, out customZoneSettings);
+            zoneContainer.AddZone(0, 0, out customZoneSettings);
             EBEProcessingFilterType zoneId = (EBEProcessingFilterType) (-1);
             customZoneSettings.GetID(out zoneId);
             IHDX4MCFVideoEnhancerSettings zoneSettings = (IHDX4MCFVideoEnhancerSettings) customZoneSettings;
@@ -98,7 +98,7 @@ namespace MakeMe3D
             IHDX4MediaConverterFiltersSettingsZones zoneContainer2 = null;
             videoConverter.GetSettingsZones(out zoneContainer2);
             IHDX4MediaConverterFiltersSettings customZoneSettings2 = null;
-            zoneContainer2.AddZone((long) 0, (long) 0, out customZoneSettings2);
+            zoneContainer2.AddZone(0, 0, out customZoneSettings2);
             EBEProcessingFilterType zoneId2 = (EBEProcessingFilterType) (-1);
             customZoneSettings2.GetID(out zoneId2);
             IHDX4MCFVideo3DSettings zoneSettings2 = (IHDX4MCFVideo3DSettings) customZoneSettings2;
@@ -148,7 +148,7 @@ namespace MakeMe3D
             job.AddAudioStream(0, EBEStreamIDType.STREAMID_ORIGINAL_BASED_INDEX, EBEStreamEditingMode.EDITMODE_TRANSCODE, null);
             string jobString = null;
             job.Get(out jobString);
-            ((IHDX4MediaConverter) this.oBatchEncoder).AddJobXML(jobString);
+            this.oBatchEncoder.AddJobXML(jobString);
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace MakeMe3D
                 start2 = cutstart;
                 stop2 = cutstop;
             }
-            IHDX4MediaConverterJob2 job = (IHDX4MediaConverterJob2) new CHDX4MediaConverterJob2Impl();
+            IHDX4MediaConverterJob2 job = new CHDX4MediaConverterJob2Impl();
             job.CreateDVDJob(inputpath, title);
             job.LoadProfile(profilestring);
             job.SetTargetFileName(outputfile);
@@ -196,7 +196,7 @@ namespace MakeMe3D
             IHDX4MediaConverterFiltersSettingsZones zoneContainer = null;
             videoEnhancer.GetSettingsZones(out zoneContainer);
             IHDX4MediaConverterFiltersSettings customZoneSettings = null;
-            zoneContainer.AddZone((long) 0, (long) 0, out customZoneSettings);
+            zoneContainer.AddZone(0, 0, out customZoneSettings);
             EBEProcessingFilterType zoneId = (EBEProcessingFilterType) (-1);
             customZoneSettings.GetID(out zoneId);
             IHDX4MCFVideoEnhancerSettings zoneSettings = (IHDX4MCFVideoEnhancerSettings) customZoneSettings;
@@ -212,7 +212,7 @@ namespace MakeMe3D
             IHDX4MediaConverterFiltersSettingsZones zoneContainer2 = null;
             videoConverter.GetSettingsZones(out zoneContainer2);
             IHDX4MediaConverterFiltersSettings customZoneSettings2 = null;
-            zoneContainer2.AddZone((long) 0, (long) 0, out customZoneSettings2);
+            zoneContainer2.AddZone(0, 0, out customZoneSettings2);
             EBEProcessingFilterType zoneId2 = (EBEProcessingFilterType) (-1);
             customZoneSettings2.GetID(out zoneId2);
             IHDX4MCFVideo3DSettings zoneSettings2 = (IHDX4MCFVideo3DSettings) customZoneSettings2;
@@ -256,7 +256,7 @@ namespace MakeMe3D
             }
             string jobString = null;
             job.Get(out jobString);
-            ((IHDX4MediaConverter) this.oBatchEncoder).AddJobXML(jobString);
+            this.oBatchEncoder.AddJobXML(jobString);
         }
 
         /// <summary>
@@ -268,7 +268,7 @@ namespace MakeMe3D
             this.bAbortConvert = true;
             try
             {
-                ((IHDX4MediaConverter) this.oBatchEncoder).EncStop();
+                this.oBatchEncoder.EncStop();
             }
             catch
             {
@@ -315,7 +315,7 @@ namespace MakeMe3D
             this.bErrorConvert = false;
             try
             {
-                ((IHDX4MediaConverter) this.oBatchEncoder).EncRun();
+                this.oBatchEncoder.EncRun();
             }
             catch
             {

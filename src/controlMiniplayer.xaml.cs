@@ -9,7 +9,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using System.Windows.Threading;
-using System.Runtime.InteropServices;
 using System.Windows.Media.Animation;
 
 using HDX4MediaPlayer2;
@@ -369,9 +368,9 @@ namespace MakeMe3D
 
 				// The direction switch only applies while the no-flow box is checked. It sends the
 				// inverse of the flip chosen above.
-				if ((System.Windows.Application.Current.MainWindow as Window1).ucConvertVideo.checkBoxNoFlow.IsChecked == false)
+				if (mainWindow.ucConvertVideo.checkBoxNoFlow.IsChecked == false)
 				{
-					if ((System.Windows.Application.Current.MainWindow as Window1).ucConvertVideo.checkBoxSwitchDirection.IsChecked == true)
+					if (mainWindow.ucConvertVideo.checkBoxSwitchDirection.IsChecked == true)
 					{
 						if (flip)
 						{
@@ -427,7 +426,7 @@ namespace MakeMe3D
 				double vol = mainWindow.ucConvertVideo.volSlider.Value;
 				PlayerSetVolume((int)vol);
 
-				this.ePlayState = mainWindow.ucConvertVideo.contrCutPlayer == null ? ePLAY_STATE.PLAY_STATE_STOP : ePLAY_STATE.PLAY_STATE_STOP;
+				this.ePlayState = ePLAY_STATE.PLAY_STATE_STOP;
 			}
 			catch (Exception ee)
 			{
@@ -514,9 +513,9 @@ namespace MakeMe3D
 					videoSettings.SetDrawMotion(false);
 				}
 
-				if ((System.Windows.Application.Current.MainWindow as Window1).ucConvertVideo.checkBoxNoFlow.IsChecked == false)
+				if (mainWindow.ucConvertVideo.checkBoxNoFlow.IsChecked == false)
 				{
-					if ((System.Windows.Application.Current.MainWindow as Window1).ucConvertVideo.checkBoxSwitchDirection.IsChecked == true)
+					if (mainWindow.ucConvertVideo.checkBoxSwitchDirection.IsChecked == true)
 					{
 						if (flip)
 						{
@@ -843,7 +842,7 @@ namespace MakeMe3D
 				{
 					try
 					{
-						oPlayer.SetWindowSize((int)borderPlayerVideoDisplay.ActualWidth, (int)borderPlayerVideoDisplay.ActualHeight);
+						oPlayer.SetWindowSize(width, height);
 					}
 					catch
 					{

@@ -125,11 +125,11 @@ namespace MakeMe3D
                 if (curItem.iNumberOfChapters == 0)
                 {
                     // test if movie
-                    fStartTime = curItem.lStartTime / 10000000;
+                    fStartTime = curItem.lStartTime / TimeSpan.TicksPerSecond;
                     // fDuration is the end position (start plus length), not a length. The divisor
                     // is 10 000 000 per second, so a start of 600 s and a length of 1200 s give
                     // 1800.
-                    fDuration = (curItem.lStartTime + curItem.lDuration) / 10000000;
+                    fDuration = (curItem.lStartTime + curItem.lDuration) / TimeSpan.TicksPerSecond;
                 }
                 else
                 {
@@ -299,8 +299,7 @@ namespace MakeMe3D
                 sTruncatedFile += @"...";
             }
 
-            int iCurrent = iSelectedCur;
-            txtInfoFile.Text = iCurrent + " / " + iSelectedAll + @", " + sTruncatedFile;
+            txtInfoFile.Text = iSelectedCur + " / " + iSelectedAll + @", " + sTruncatedFile;
 
             if (checkAutoFormat.IsChecked == true)
             {

@@ -190,15 +190,6 @@ namespace MakeMe3D
             catch (Exception ex)
             {
             }
-
-            try
-            {
-                string tryName = outname.Replace(".jpg", "");
-                tryName = tryName + " original.jpg";
-            }
-            catch (Exception ex)
-            {
-            }
         }
 
         private void CreateScreenshots(string outname)
@@ -223,15 +214,6 @@ namespace MakeMe3D
                     // 9999.
                     tryName = tryName + " " + String.Format("{0:0000}", i) + " MakeMe3D.jpg";
                     ctrlPreviewPlayer.PlayerCapture(tryName);
-                }
-                catch (Exception ex)
-                {
-                }
-
-                try
-                {
-                    string tryName = outname.Replace(".jpg", "");
-                    tryName = tryName + " " + String.Format("{0:0000}", i) + " original.jpg";
                 }
                 catch (Exception ex)
                 {

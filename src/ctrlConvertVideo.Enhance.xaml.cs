@@ -352,7 +352,7 @@ namespace MakeMe3D
                 // The start time is divided by 10,000,000 before it is passed on, so 900,000,000
                 // becomes 90. The selected language and subpicture indexes must lie within
                 // ColLanguageIDs and ColSubpictureIDs.
-                ctrlPreviewPlayer.miniPlayer_OpenDVD(oItem.FileLink, oItem.iTitle, (int)oItem.ColLanguageIDs[oItem.iSelectedLanguage], (int)oItem.ColSubpictureIDs[oItem.iSelectedSubpicture], oItem.lStartTime / 10000000, bEnhance, iEnhance, bAutoColor, oItem.Angle, mainWindow.ucSettings.sPreviewProfileLink);
+                ctrlPreviewPlayer.miniPlayer_OpenDVD(oItem.FileLink, oItem.iTitle, (int)oItem.ColLanguageIDs[oItem.iSelectedLanguage], (int)oItem.ColSubpictureIDs[oItem.iSelectedSubpicture], oItem.lStartTime / TimeSpan.TicksPerSecond, bEnhance, iEnhance, bAutoColor, oItem.Angle, mainWindow.ucSettings.sPreviewProfileLink);
 
                 // The position is kept only when the same title is reloaded. The selection-changed
                 // flag is consumed here.
@@ -485,7 +485,7 @@ namespace MakeMe3D
                         time_offset = mainWindow.ucSettings.thumbSlider.Value;
 
                     IHDX4Thumbnail outBuffer;
-                    bool bRes = thumbExtractor.GetThumbnail(sInputFile, time_offset, out outBuffer);
+                    thumbExtractor.GetThumbnail(sInputFile, time_offset, out outBuffer);
 
                     int iImageWidth = -100;
                     outBuffer.GetImageWeight(out iImageWidth);

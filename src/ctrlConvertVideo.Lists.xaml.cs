@@ -246,10 +246,6 @@ namespace MakeMe3D
             {
                 return;
             }
-            int iSel;
-            iSel = listViewVideoFiles.SelectedIndex;
-            VideoFileListItem obj = (listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListItem>)[iSel];
-
             bFILESelectionChanged = true;
             EnhancePlayer();
         }
@@ -263,9 +259,6 @@ namespace MakeMe3D
                     return;
                 if ((listViewVideoFiles.SelectedIndex < 0) || (listViewVideoFiles.SelectedIndex >= iItemCount))
                     return;
-
-                int iSelCount;
-                iSelCount = listViewVideoFiles.SelectedItems.Count;
 
                 // While this flag is set, the SelectionChanged fired by each removal is ignored.
                 // The player is reloaded once, after the deletion ends.
@@ -466,9 +459,6 @@ namespace MakeMe3D
                 return;
             if ((listViewVideoFiles.SelectedIndex < 0) || (listViewVideoFiles.SelectedIndex >= iItemCount))
                 return;
-
-            int iSelCount;
-            iSelCount = listViewVideoFiles.SelectedItems.Count;
 
             // While this flag is set, the SelectionChanged fired by each removal is ignored. The
             // player is reloaded once, after the deletion ends.
@@ -708,14 +698,13 @@ namespace MakeMe3D
                         // For example, 25,000,000 becomes 2, not 2.5. The slider offset is used
                         // only when the title is longer than it; otherwise the thumbnail is taken
                         // at offset 0 from the title start.
-                        if ((double)(vDVD.lDuration / 10000000) > mainWindow.ucSettings.thumbSlider.Value)
+                        if ((double)(vDVD.lDuration / TimeSpan.TicksPerSecond) > mainWindow.ucSettings.thumbSlider.Value)
                         {
                             dOffset = mainWindow.ucSettings.thumbSlider.Value;
                         }
-                        dOffset += (double)(vDVD.lStartTime / 10000000);
+                        dOffset += (double)(vDVD.lStartTime / TimeSpan.TicksPerSecond);
                         HDX4VideoExplorer.IHDX4Thumbnail cThumbnail;
-                        bool bStatus;
-                        bStatus = cThumb.GetThumbnailDVD(vDVD.FileLink, vDVD.iTitle, dOffset, out cThumbnail);
+                        cThumb.GetThumbnailDVD(vDVD.FileLink, vDVD.iTitle, dOffset, out cThumbnail);
                         int iWeight = -100;
                         cThumbnail.GetImageWeight(out iWeight);
                         cThumbnail.Save(sLink, HDX4VideoExplorer.EHDX4DSBCImageFileFormat.H4DS_BCImageFile_jpg, 90);
@@ -805,10 +794,6 @@ namespace MakeMe3D
                 return;
             }
             iDVDLastSelectedIndex = listViewVideoDVD.SelectedIndex;
-
-            int iSel;
-            iSel = listViewVideoDVD.SelectedIndex;
-            VideoDVDListItem obj = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListItem>)[iSel];
 
             bDVDSelectionChanged = true;
             EnhancePlayer();
@@ -1025,7 +1010,7 @@ namespace MakeMe3D
             // The selected language and subpicture are looked up by index in the item's ID
             // collections. The start time is divided with integer division, like the thumbnail
             // offset.
-            contrCutPlayer.miniPlayer_OpenDVD(obj.FileLink, obj.iTitle, (int)obj.ColLanguageIDs[obj.iSelectedLanguage], (int)obj.ColSubpictureIDs[obj.iSelectedSubpicture], obj.lStartTime / 10000000, false, 0, false, 0, mainWindow.ucSettings.sPreviewProfileLink);
+            contrCutPlayer.miniPlayer_OpenDVD(obj.FileLink, obj.iTitle, (int)obj.ColLanguageIDs[obj.iSelectedLanguage], (int)obj.ColSubpictureIDs[obj.iSelectedSubpicture], obj.lStartTime / TimeSpan.TicksPerSecond, false, 0, false, 0, mainWindow.ucSettings.sPreviewProfileLink);
         }
 
         public void HideVideoWindow()

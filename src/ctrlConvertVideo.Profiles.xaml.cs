@@ -34,11 +34,11 @@ namespace MakeMe3D
                 this.combo3DMode.SelectedIndex = (int)videoKey.GetValue("3DMode");
                 this.comboFormat.SelectedIndex = (int)videoKey.GetValue("Format");
                 this.comboType.SelectedIndex = (int)videoKey.GetValue("Type");
-                this.convertQualitySlider.Value = (double)(int)videoKey.GetValue("ConvertQuality");
-                this.slider3Dbrightness.Value = (double)(int)videoKey.GetValue("BrightnessLevel");
-                this.slider3Ddepth.Value = (double)(int)videoKey.GetValue("DepthLevel");
-                this.slider3Dframes.Value = (double)(int)videoKey.GetValue("FramesLevel");
-                this.volSlider.Value = (double)(int)videoKey.GetValue("Volume");
+                this.convertQualitySlider.Value = (int)videoKey.GetValue("ConvertQuality");
+                this.slider3Dbrightness.Value = (int)videoKey.GetValue("BrightnessLevel");
+                this.slider3Ddepth.Value = (int)videoKey.GetValue("DepthLevel");
+                this.slider3Dframes.Value = (int)videoKey.GetValue("FramesLevel");
+                this.volSlider.Value = (int)videoKey.GetValue("Volume");
                 
                 if ((int)videoKey.GetValue("flip3D") == 1)
                 {
@@ -344,9 +344,9 @@ namespace MakeMe3D
                 iVminBitrate = iMin;
                 iVmaxBitrate = iMax;
                 iVmedBitrate = iMax;
-                videorateSlider.Minimum = (double)iMin;
-                videorateSlider.Maximum = (double)iMax;
-                videorateSlider.Value = (double)iMax;
+                videorateSlider.Minimum = iMin;
+                videorateSlider.Maximum = iMax;
+                videorateSlider.Value = iMax;
             }
             else
             {
@@ -356,21 +356,21 @@ namespace MakeMe3D
                 iVminBitrate = iMin;
                 iVmaxBitrate = iMax;
                 iVmedBitrate = iMedium;
-                videorateSlider.Minimum = (double)iMin;
-                videorateSlider.Maximum = (double)iMax;
+                videorateSlider.Minimum = iMin;
+                videorateSlider.Maximum = iMax;
                 // Quality values other than 0, 1 and 2 leave the slider value as it was, within
                 // the new Minimum and Maximum.
-                if ((int)convertQualitySlider.Value == (int)(0))
+                if ((int)convertQualitySlider.Value == 0)
                 {
-                    videorateSlider.Value = (double)iMin;
+                    videorateSlider.Value = iMin;
                 }
-                else if ((int)convertQualitySlider.Value == (int)(1))
+                else if ((int)convertQualitySlider.Value == 1)
                 {
-                    videorateSlider.Value = (double)iMedium;
+                    videorateSlider.Value = iMedium;
                 }
-                else if ((int)convertQualitySlider.Value == (int)(2))
+                else if ((int)convertQualitySlider.Value == 2)
                 {
-                    videorateSlider.Value = (double)iMax; 
+                    videorateSlider.Value = iMax; 
                 }
             }
 
@@ -804,12 +804,10 @@ namespace MakeMe3D
                 iSplit = Convert.ToInt32(comboSplitSize.Text, 10);
                 iSplit = (int)(iSplit * 0.7);
 
-                int iSplit2 = iSplit;
-
                 XmlNode nodeSplit = root.SelectSingleNode("m_CmFile/llSplittingSize/@value");
                 if (nodeSplit != null)
                 {
-                    nodeSplit.Value = iSplit2.ToString();
+                    nodeSplit.Value = iSplit.ToString();
                 }
                 XmlNode nodeSplitset = root.SelectSingleNode("m_CmFile/llSplittingSize/@hrChangeable");
                 if (nodeSplitset != null)

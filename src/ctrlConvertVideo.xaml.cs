@@ -320,7 +320,7 @@ namespace MakeMe3D
             item.cbSubImage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Images/Main/view3d_eye_right.png"));
             // The right-eye entry is hidden but stays in Items, so item indexes are the same
             // whether it is shown or not.
-            item.Visibility = Visibility.Collapsed; ;
+            item.Visibility = Visibility.Collapsed;
             this.combo3DMode.Items.Add(item);
 
             // select first

@@ -76,9 +76,9 @@ namespace MakeMe3D
                 checkBoxThumbs.IsChecked = IntToBool(_createThumb);
                 int _thumbValue = (Int32)myKey.GetValue("ThumbValue");
                 // Slider coerces out-of-range values to Minimum/Maximum, e.g. 15 becomes 10 here.
-                thumbSlider.Value = (double)_thumbValue;
+                thumbSlider.Value = _thumbValue;
                 int _featureCount = (Int32)myKey.GetValue("FeatureCount");
-                featureSlider.Value = (double)_featureCount;
+                featureSlider.Value = _featureCount;
                 int _drawMotion = (Int32)myKey.GetValue("DrawMotion");
                 checkBoxDraw.IsChecked = IntToBool(_drawMotion);
                 int _use3DIcons = (Int32)myKey.GetValue("Use3DIcons");
@@ -105,7 +105,7 @@ namespace MakeMe3D
             {
                 // A stored value overrides the core-count choice made above.
                 int _previewValue = (Int32)myKey.GetValue("PreviewValue");
-                previewQualitySlider.Value = (double)_previewValue;
+                previewQualitySlider.Value = _previewValue;
                 int _cpuMessage = (Int32)myKey.GetValue("CPUMessage");
                 checkBoxCPUMessage.IsChecked = IntToBool(_cpuMessage);
                 int _scrSingle = (Int32)myKey.GetValue("ScrSingle");
@@ -116,7 +116,7 @@ namespace MakeMe3D
                 int _scrEvery = (Int32)myKey.GetValue("ScrEvery");
                 radioScrEvery.IsChecked = IntToBool(_scrEvery);
                 int _scrValue = (Int32)myKey.GetValue("ScrValue");
-                sliderScreenshot.Value = (double)_scrValue;
+                sliderScreenshot.Value = _scrValue;
                 int _allowDualView = (Int32)myKey.GetValue("AllowDualView");
                 checkBoxAllowDualView.IsChecked = IntToBool(_allowDualView);
             }
@@ -159,7 +159,7 @@ namespace MakeMe3D
                 int _convertOnly = (Int32)myKey.GetValue("ConvertOnly");
                 checkBoxConvertOnly.IsChecked = IntToBool(_convertOnly);
                 int _convOnlyValue = (Int32)myKey.GetValue("ConvOnlyValue");
-                sliderConvert.Value = (double)_convOnlyValue;
+                sliderConvert.Value = _convOnlyValue;
             }
             catch
             {

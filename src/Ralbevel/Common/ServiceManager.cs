@@ -105,7 +105,7 @@ namespace Ralbevel.Common
             // may still be running; its own completion then starts the next one.
             if (this.requestQueue.Count > 0 && !this.requestBackgroundWorker.IsBusy)
             {
-                this.requestBackgroundWorker.RunWorkerAsync((RegSys.NotifierType) this.requestQueue.Dequeue());
+                this.requestBackgroundWorker.RunWorkerAsync(this.requestQueue.Dequeue());
             }
         }
     }
