@@ -140,8 +140,8 @@ namespace MakeMe3D
                     fDuration = -1;
                 }
 
-                int iLanguage = (int)curItem.ColLanguageIDs[curItem.iSelectedLanguage];
-                int iSubpicture = (int)curItem.ColSubpictureIDs[curItem.iSelectedSubpicture];
+                int iLanguage = curItem.ColLanguageIDs[curItem.iSelectedLanguage];
+                int iSubpicture = curItem.ColSubpictureIDs[curItem.iSelectedSubpicture];
 
                 // This is overwritten only for cut strings longer than one character. Otherwise
                 // the value left from an earlier title stays in sConvertCut.

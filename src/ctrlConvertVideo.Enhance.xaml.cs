@@ -352,7 +352,7 @@ namespace MakeMe3D
                 // The start time is divided by 10,000,000 before it is passed on, so 900,000,000
                 // becomes 90. The selected language and subpicture indexes must lie within
                 // ColLanguageIDs and ColSubpictureIDs.
-                ctrlPreviewPlayer.miniPlayer_OpenDVD(oItem.FileLink, oItem.iTitle, (int)oItem.ColLanguageIDs[oItem.iSelectedLanguage], (int)oItem.ColSubpictureIDs[oItem.iSelectedSubpicture], oItem.lStartTime / TimeSpan.TicksPerSecond, bEnhance, iEnhance, bAutoColor, oItem.Angle, mainWindow.ucSettings.sPreviewProfileLink);
+                ctrlPreviewPlayer.miniPlayer_OpenDVD(oItem.FileLink, oItem.iTitle, oItem.ColLanguageIDs[oItem.iSelectedLanguage], oItem.ColSubpictureIDs[oItem.iSelectedSubpicture], oItem.lStartTime / TimeSpan.TicksPerSecond, bEnhance, iEnhance, bAutoColor, oItem.Angle, mainWindow.ucSettings.sPreviewProfileLink);
 
                 // The position is kept only when the same title is reloaded. The selection-changed
                 // flag is consumed here.

@@ -1010,7 +1010,7 @@ namespace MakeMe3D
             // The selected language and subpicture are looked up by index in the item's ID
             // collections. The start time is divided with integer division, like the thumbnail
             // offset.
-            contrCutPlayer.miniPlayer_OpenDVD(obj.FileLink, obj.iTitle, (int)obj.ColLanguageIDs[obj.iSelectedLanguage], (int)obj.ColSubpictureIDs[obj.iSelectedSubpicture], obj.lStartTime / TimeSpan.TicksPerSecond, false, 0, false, 0, mainWindow.ucSettings.sPreviewProfileLink);
+            contrCutPlayer.miniPlayer_OpenDVD(obj.FileLink, obj.iTitle, obj.ColLanguageIDs[obj.iSelectedLanguage], obj.ColSubpictureIDs[obj.iSelectedSubpicture], obj.lStartTime / TimeSpan.TicksPerSecond, false, 0, false, 0, mainWindow.ucSettings.sPreviewProfileLink);
         }
 
         public void HideVideoWindow()
